@@ -41,6 +41,11 @@ namespace SpaceTaxi
             public float strength;
             public GraphicalObject graphics;
         }
+        public class Player
+        {
+            // The taxi's gravity number: 1 pulls at a constant strength, 2 over a log range.
+            public enum Type { STANDARD_TYPE = 1, REVERSE_TYPE = 2 };
+        }
         #endregion
         #region constants and variables
         int customerCount_ = 0;
@@ -197,6 +202,8 @@ namespace SpaceTaxi
                 else if (levelNumber_ == 2)
                     taxi_ = new Taxi(loader, getStartPosition(levelNumber), 2);
             }
+            if (twoPlayers)
+                taxiTwo_ = new Taxi(loader, getStartPosition(levelNumber), 0);
             
             // The camera starts on the taxi here, but loadLevel later moves it to the level's
             // start camera.
@@ -1245,8 +1252,9 @@ namespace SpaceTaxi
             #region update taxi
             taxi_.update(Game1.Controller1, gravitySources_);
             // A loss from health runs out is reported to lostLevel as true, and a loss from fuel
-            // as false (see endLevel).
-            if (!endLevel_ && (taxi_.Health <= 0 || taxi_.Fuel == 0))
+            // as false (see endLevel). The last burn can leave fuel just below zero, so an empty
+            // tank is any fuel at or below zero.
+            if (!endLevel_ && (taxi_.Health <= 0 || taxi_.Fuel <= 0))
             {
                 endLevel(false);
             }

@@ -414,6 +414,7 @@ namespace SpaceTaxi
             if (controller1_ != null)
             {
                 controller1_.update(GamePad.GetState(playerIndex));
+                controller2_.update(GamePad.GetState(PlayerIndex.Two));
 
                 //Prompt the player to select a storage device to save on. 
                 if (selectDevice == true && storageSelect == false)

@@ -152,11 +152,10 @@ namespace SpaceTaxi
         }
 
         /// <summary>
-        /// The split-screen constructor loads no background, labels, fuel_ or health_ textures and
-        /// creates no beep instances, so draw(), drawBackground() and the low-health or low-fuel
-        /// branches of update() need those fields set first.
+        /// The split-screen constructor first runs the single-player one (level 0, the level two
+        /// players start on) for the background, labels, bars and beeps, then adds player two.
         /// </summary>
-        public Hud(Taxi player, Taxi playerTwo)
+        public Hud(Taxi player, Taxi playerTwo) : this(player, 0)
         {
             fuel1Blue_ = Game1.ContentManager.Load<Texture2D>(@"Content\HUD\fuelfull");
             fuel1_ = Game1.ContentManager.Load<Texture2D>(@"Content\HUD\fuelempty");

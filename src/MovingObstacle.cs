@@ -4,7 +4,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Xml;
-using Game;
+using static SpaceTaxi.Game;
 
 namespace SpaceTaxi
 {
@@ -85,7 +85,7 @@ namespace SpaceTaxi
 
             // Load the movements from the Xml file
             XmlDocument doc = new XmlDocument();
-            doc.Load( @"Content\LevelData\" + levelName + @"\MovableObjects\Movements\" + mesh.Name + ".xml" );
+            doc.Load( @"Content/LevelData/" + levelName + @"/MovableObjects/Movements/" + mesh.Name + ".xml" );
 
             XmlNodeList animationNode = doc.GetElementsByTagName("Movement");
 
@@ -167,7 +167,7 @@ namespace SpaceTaxi
                 // An edge already stored is removed instead of added again, so an edge shared by
                 // two triangles cancels out and the edges left form the outline. Removing from
                 // both lists at the same index keeps them aligned.
-                int dupIndex = Game.Game.checkDuplicateLines(ls, originalMeshData_);
+                int dupIndex = SpaceTaxi.Game.checkDuplicateLines(ls, originalMeshData_);
 
                 if (dupIndex == -1)
                 {
@@ -187,7 +187,7 @@ namespace SpaceTaxi
                 ls.b.X = vertices[indices[(i * 3) + 2] * 2].X * 100;
                 ls.b.Y = vertices[indices[(i * 3) + 2] * 2].Z * 100;
 
-                dupIndex = Game.Game.checkDuplicateLines(ls, originalMeshData_);
+                dupIndex = SpaceTaxi.Game.checkDuplicateLines(ls, originalMeshData_);
 
                 if (dupIndex == -1)
                 {
@@ -206,7 +206,7 @@ namespace SpaceTaxi
                 ls.b.X = vertices[indices[(i * 3) + 0] * 2].X * 100;
                 ls.b.Y = vertices[indices[(i * 3) + 0] * 2].Z * 100;
 
-                dupIndex = Game.Game.checkDuplicateLines(ls, originalMeshData_);
+                dupIndex = SpaceTaxi.Game.checkDuplicateLines(ls, originalMeshData_);
 
                 if (dupIndex == -1)
                 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Game;
+using static SpaceTaxi.Game;
 
 namespace SpaceTaxi {
     /// <summary>

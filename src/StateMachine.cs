@@ -176,11 +176,11 @@ namespace SpaceTaxi
       if ((!Microsoft.Xna.Framework.GamerServices.Guide.IsTrialMode && newLevel_ == LAST_LEVEL) ||
         (Microsoft.Xna.Framework.GamerServices.Guide.IsTrialMode && newLevel_ == DEMO_LAST_LEVEL))
       {
-        StateMachine.newMenu("Content\\Credits.xml");
+        StateMachine.newMenu("Content/Credits.xml");
       }
       else if (Microsoft.Xna.Framework.GamerServices.Guide.IsTrialMode)
       {
-        StateMachine.newMenu("Content\\Purchase.xml");
+        StateMachine.newMenu("Content/Purchase.xml");
       }
       else
       {
@@ -370,7 +370,7 @@ namespace SpaceTaxi
           // purchase menu, B skips ahead to the next level instead.
           if (Game1.Controller1 != null && Game1.Controller1.bPressedEvent() && currentMenu_ != "Content/MainMenu.xml")
           {
-            if (currentMenu_ != "Content\\Purchase.xml")
+            if (currentMenu_ != "Content/Purchase.xml")
             {
               if (!Microsoft.Xna.Framework.GamerServices.Guide.IsTrialMode)
               {

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Game;
+using static SpaceTaxi.Game;
 
 namespace SpaceTaxi
 {
@@ -494,7 +494,7 @@ namespace SpaceTaxi
             shootCustomerSoundInstance_.Play();
 
             /*Temporary add of smoke */
-            Game1.smoke2.AddParticles(new Vector2(Game.Game.Capsule.Position.X, Game.Game.Capsule.Position.Y));
+            Game1.smoke2.AddParticles(new Vector2(SpaceTaxi.Game.Capsule.Position.X, SpaceTaxi.Game.Capsule.Position.Y));
         }
 
         /// <summary>
@@ -631,7 +631,7 @@ namespace SpaceTaxi
 
             if(hasCustomer_)
             {
-                Game.Game.Capsule.Position = position_;
+                SpaceTaxi.Game.Capsule.Position = position_;
             }
 
 
@@ -645,7 +645,7 @@ namespace SpaceTaxi
                 {
                     if(hasCustomer_)
                     {
-                        Game.Game.Capsule.Position = position_;
+                        SpaceTaxi.Game.Capsule.Position = position_;
                         float amount = ParticleSystem.RandomBetween(2f, 10f);
                         for (int i = 2; i < amount; i++)
                         {
@@ -714,7 +714,7 @@ namespace SpaceTaxi
                     // The pod is launched from the taxi's position at 1.5 times the facing
                     // direction plus 75% of the taxi's velocity. Its yaw is turned by pi (half a
                     // turn).
-                    Game.Game.Capsule = new Capsule(loader_, position_, facing2D * 1.5f + move_ * 0.75f, yaw_ - (float)Math.PI, customer_, gravity_);
+                    SpaceTaxi.Game.Capsule = new Capsule(loader_, position_, facing2D * 1.5f + move_ * 0.75f, yaw_ - (float)Math.PI, customer_, gravity_);
                     hasCustomer_ = false;
                     shootCustomerSoundInstance_.Volume = Game1.volume / 2;
                     shootCustomerSoundInstance_.Play();
@@ -728,9 +728,9 @@ namespace SpaceTaxi
 
 
             /* Gravity Check*/
-            if (!Game.Game.yDown)
+            if (!SpaceTaxi.Game.yDown)
             {
-                if (gravity_ == (int) Game.Game.Player.Type.REVERSE_TYPE)
+                if (gravity_ == (int) SpaceTaxi.Game.Player.Type.REVERSE_TYPE)
                 {
                     foreach (GravitySource gravitySource in gravitySources_)
                     {
@@ -756,7 +756,7 @@ namespace SpaceTaxi
                         }
                     }
                 }
-                else if (gravity_ == (int) Game.Game.Player.Type.STANDARD_TYPE)
+                else if (gravity_ == (int) SpaceTaxi.Game.Player.Type.STANDARD_TYPE)
                 {
                     foreach (GravitySource gravitySource in gravitySources_)
                     {
@@ -784,7 +784,7 @@ namespace SpaceTaxi
                 }
             }
 
-            if (Game.Game.yDown && !collide_)
+            if (SpaceTaxi.Game.yDown && !collide_)
             {
                 move_.Y -= GRAVITY;
             }

@@ -1,4 +1,4 @@
-using AvatarCustomAnimation;
+using CustomAvatarAnimation;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;

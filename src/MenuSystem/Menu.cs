@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using AvatarCustomAnimation;
+using CustomAvatarAnimation;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
