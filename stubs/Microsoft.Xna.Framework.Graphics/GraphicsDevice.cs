@@ -17,7 +17,6 @@ namespace Microsoft.Xna.Framework.Graphics
             Viewport = new Viewport();
             RenderState = new RenderState();
             PresentationParameters = new PresentationParameters();
-            Drawn = new List<string>();
         }
 
         public DisplayMode DisplayMode { get; private set; }
@@ -26,10 +25,13 @@ namespace Microsoft.Xna.Framework.Graphics
         public PresentationParameters PresentationParameters { get; private set; }
         public VertexDeclaration VertexDeclaration { get; set; }
 
-        /// <summary>Texture names and quoted text drawn this frame, repeats folded.</summary>
-        internal List<string> Drawn { get; private set; }
+        /// <summary>
+        /// Texture names and quoted text drawn this frame, repeats folded. One list for all devices,
+        /// since the game keeps sprite batches in statics that outlive a device.
+        /// </summary>
+        internal static readonly List<string> Drawn = new List<string>();
 
-        internal void Record(string drawn)
+        internal static void Record(string drawn)
         {
             if (Drawn.Count == 0 || Drawn[Drawn.Count - 1] != drawn)
                 Drawn.Add(drawn);

@@ -1,5 +1,5 @@
 // Stand-ins for XNA Framework 3.1's SpriteBatch, Texture2D and SpriteFont: textures and fonts are
-// blank placeholders named after their asset, and a batch records what it draws on its device.
+// blank placeholders named after their asset, and a batch records what it draws.
 using System;
 
 namespace Microsoft.Xna.Framework.Graphics
@@ -20,9 +20,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class SpriteBatch : IDisposable
     {
-        private readonly GraphicsDevice device_;
-
-        public SpriteBatch(GraphicsDevice graphicsDevice) { device_ = graphicsDevice; }
+        public SpriteBatch(GraphicsDevice graphicsDevice) { }
 
         public void Begin() { }
         public void Begin(SpriteBlendMode blendMode, SpriteSortMode sortMode, SaveStateMode stateMode) { }
@@ -32,12 +30,12 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             if (texture == null)
                 throw new ArgumentNullException("texture");
-            device_.Record(texture.Name);
+            GraphicsDevice.Record(texture.Name);
         }
 
         public void DrawString(SpriteFont font, string text, Vector2 position, Color color)
         {
-            device_.Record("\"" + text.Replace('\n', ' ') + "\"");
+            GraphicsDevice.Record("\"" + text.Replace('\n', ' ') + "\"");
         }
 
         public void Dispose() { }

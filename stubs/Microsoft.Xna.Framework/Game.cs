@@ -65,9 +65,9 @@ namespace Microsoft.Xna.Framework
             }
             GameTime time = new GameTime(total_, TargetElapsedTime);
             Update(time);
-            GraphicsDevice.Drawn.Clear();
+            Graphics.GraphicsDevice.Drawn.Clear();
             Draw(time);
-            string line = string.Join(", ", GraphicsDevice.Drawn);
+            string line = string.Join(", ", Graphics.GraphicsDevice.Drawn);
             if (line != Screen)
             {
                 Screen = line;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework;
@@ -19,13 +20,14 @@ namespace SpaceTaxi.Tests
     {
         public readonly Game1 Game1;
 
-        public Play(bool trial = true)
+        public Play(bool trial = true, string saves = null)
         {
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             Guide.SimulateTrialMode = trial;
             StorageDevice.Unplugged = false;
-            StorageDevice.Root = Path.Combine(Path.GetTempPath(), "SpaceTaxiTests", Guid.NewGuid().ToString());
+            StorageDevice.Root = saves ?? Path.Combine(Path.GetTempPath(), "SpaceTaxiTests", Guid.NewGuid().ToString());
             Game1.volume = 1;
+            Game1.vibration = true;
             Release();
             Game1 = new Game1();
             Until("Menus/Title");
@@ -87,6 +89,27 @@ namespace SpaceTaxi.Tests
             Press(Buttons.A);
         }
 
+        /// <summary>Presses A on the focused first button, StartGame, and lets the level load.</summary>
+        public void StartGame()
+        {
+            Press(Buttons.A);
+            Frames(1);
+            Assert.Equal(StateMachine.STATE.GAME, StateMachine.CurrState);
+        }
+
+        /// <summary>Picks the customer up, then launches the capsule just above its endpoint.</summary>
+        public void Deliver(int customer)
+        {
+            Vector3 pos = ((List<Game.Customer>)Get(Level, "customers_"))[customer].pos;
+            Place(pos.X, pos.Y);
+            Frames(1);
+            Assert.True(Taxi.HasCustomer);
+            Vector3 endpoint = ((List<Vector3>)Get(Level, "endpoints_"))[customer];
+            Place(endpoint.X, endpoint.Y + 20);
+            Press(Buttons.A);
+            Frames(30);
+        }
+
         /// <summary>Places taxi one and stops it.</summary>
         public void Place(float x, float y)
         {
@@ -94,18 +117,25 @@ namespace SpaceTaxi.Tests
             Taxi.Move = Vector2.Zero;
         }
 
+        /// <summary>Reads a field, private or inherited, of an object or (given a Type) a static one.</summary>
         public static object Get(object target, string name)
         {
-            Type type = target as Type ?? target.GetType();
-            return type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance)
-                .GetValue(target is Type ? null : target);
+            return Field(target, name).GetValue(target is Type ? null : target);
         }
 
         public static void Set(object target, string name, object value)
         {
-            Type type = target as Type ?? target.GetType();
-            type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance)
-                .SetValue(target is Type ? null : target, value);
+            Field(target, name).SetValue(target is Type ? null : target, value);
+        }
+
+        private static FieldInfo Field(object target, string name)
+        {
+            for (Type type = target as Type ?? target.GetType(); ; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance);
+                if (field != null)
+                    return field;
+            }
         }
     }
 }
