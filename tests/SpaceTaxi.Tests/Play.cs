@@ -98,7 +98,7 @@ namespace SpaceTaxi.Tests
         }
 
         /// <summary>Picks the customer up, then launches the capsule just above its endpoint.</summary>
-        public void Deliver(int customer)
+        public void Deliver(int customer, int framesAfter = 30)
         {
             Vector3 pos = ((List<Game.Customer>)Get(Level, "customers_"))[customer].pos;
             Place(pos.X, pos.Y);
@@ -107,7 +107,7 @@ namespace SpaceTaxi.Tests
             Vector3 endpoint = ((List<Vector3>)Get(Level, "endpoints_"))[customer];
             Place(endpoint.X, endpoint.Y + 20);
             Press(Buttons.A);
-            Frames(30);
+            Frames(framesAfter);
         }
 
         /// <summary>Places taxi one and stops it.</summary>
