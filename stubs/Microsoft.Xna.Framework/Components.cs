@@ -1,5 +1,5 @@
 // Stand-ins for XNA Framework 3.1's game components, component collection, service container and
-// GraphicsDeviceManager (which makes the plain stand-in device and serves it).
+// GraphicsDeviceManager (which makes the plain stand-in device when the game starts and serves it).
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
@@ -49,11 +49,12 @@ namespace Microsoft.Xna.Framework
     {
         public GraphicsDeviceManager(Game game)
         {
-            GraphicsDevice = new GraphicsDevice();
             game.Services.AddService(typeof(IGraphicsDeviceService), this);
         }
 
         public GraphicsDevice GraphicsDevice { get; private set; }
+
+        internal void CreateDevice() { GraphicsDevice = new GraphicsDevice(); }
         public int PreferredBackBufferWidth { get; set; }
         public int PreferredBackBufferHeight { get; set; }
         public bool IsFullScreen { get; set; }

@@ -55,12 +55,13 @@ namespace Microsoft.Xna.Framework
             UnloadContent();
         }
 
-        /// <summary>One frame: Initialize on the first call, then Update and Draw.</summary>
+        /// <summary>One frame: on the first call create the device and Initialize, then Update and Draw.</summary>
         public void Tick()
         {
             if (!started_)
             {
                 started_ = true;
+                ((GraphicsDeviceManager)Services.GetService(typeof(IGraphicsDeviceService))).CreateDevice();
                 Initialize();
             }
             GameTime time = new GameTime(total_, TargetElapsedTime);

@@ -70,12 +70,12 @@ namespace SpaceTaxi.Tests
         }
 
         [Fact]
-        public void ExitEndsTheProgram()
+        public async Task ExitEndsTheProgram()
         {
             Play play = new Play();
             play.Stick(0, 1);
             play.Press(Buttons.A);
-            Assert.True(Task.Run(() => play.Game1.Run()).Wait(5000));
+            await Task.Run(() => play.Game1.Run()).WaitAsync(TimeSpan.FromSeconds(5));
         }
     }
 }
