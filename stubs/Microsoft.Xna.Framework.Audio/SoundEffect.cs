@@ -8,9 +8,8 @@ namespace Microsoft.Xna.Framework.Audio
 
     public class SoundEffect
     {
-        internal SoundEffect(string name) { Name = name; }
+        internal SoundEffect() { }
 
-        public string Name { get; private set; }
         public TimeSpan Duration { get { return TimeSpan.Zero; } }
 
         public SoundEffectInstance CreateInstance() { return new SoundEffectInstance(); }

@@ -39,7 +39,7 @@ namespace Microsoft.Xna.Framework.Content
             if (type == typeof(Texture2D))
                 return new Texture2D(name);
             if (type == typeof(SoundEffect))
-                return new SoundEffect(name);
+                return new SoundEffect();
             if (type == typeof(SpriteFont))
                 return new SpriteFont();
             if (type == typeof(CustomAvatarAnimationData))

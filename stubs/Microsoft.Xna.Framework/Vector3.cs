@@ -46,6 +46,5 @@ namespace Microsoft.Xna.Framework
         public static Vector3 operator -(Vector3 v) { return new Vector3(-v.X, -v.Y, -v.Z); }
         public static Vector3 operator *(Vector3 v, float s) { return new Vector3(v.X * s, v.Y * s, v.Z * s); }
         public static Vector3 operator *(float s, Vector3 v) { return v * s; }
-        public static Vector3 operator /(Vector3 v, float s) { return new Vector3(v.X / s, v.Y / s, v.Z / s); }
     }
 }
