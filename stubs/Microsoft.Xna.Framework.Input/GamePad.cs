@@ -98,8 +98,12 @@ namespace Microsoft.Xna.Framework.Input
             }
             Func<string, bool> held = name => pressedAt_.ContainsKey(name) && now - pressedAt_[name] < HOLD_MILLISECONDS;
             Func<string, string, float> axis = (minus, plus) => (held(plus) ? 1 : 0) - (held(minus) ? 1 : 0);
+            Dictionary<string, Buttons> padOne = new Dictionary<string, Buttons>
+            {
+                { "Enter", Input.Buttons.Start }, { "a", Input.Buttons.A }, { "b", Input.Buttons.B }, { "y", Input.Buttons.Y }
+            };
             states_[0] = new GamePadState(new Vector2(axis("LeftArrow", "RightArrow"), axis("DownArrow", "UpArrow")), Vector2.Zero, 0, held("t") ? 1 : 0,
-                new[] { "Enter", "a", "b", "y" }.Where(held).Select(name => name == "Enter" ? Input.Buttons.Start : (Buttons)Enum.Parse(typeof(Buttons), name.ToUpper())).ToArray());
+                padOne.Keys.Where(held).Select(key => padOne[key]).ToArray());
             states_[1] = new GamePadState(new Vector2(axis("j", "l"), axis("k", "i")), Vector2.Zero, 0, held("u") ? 1 : 0,
                 held("o") ? new[] { Input.Buttons.A } : new Buttons[0]);
         }
