@@ -7,26 +7,18 @@ namespace Microsoft.Xna.Framework.Graphics
 {
     public class Effect
     {
-        private readonly List<EffectTechnique> techniques_ = new List<EffectTechnique>();
-
         internal Effect()
         {
             Parameters = new EffectParameterCollection();
+            Techniques = new List<EffectTechnique> { new EffectTechnique(), new EffectTechnique(), new EffectTechnique() };
             CurrentTechnique = Techniques[0];
         }
 
         public EffectParameterCollection Parameters { get; private set; }
         public EffectTechnique CurrentTechnique { get; set; }
 
-        public List<EffectTechnique> Techniques
-        {
-            get
-            {
-                while (techniques_.Count < 3)
-                    techniques_.Add(new EffectTechnique());
-                return techniques_;
-            }
-        }
+        /// <summary>The game's sprite shader picks techniques 0 to 2.</summary>
+        public List<EffectTechnique> Techniques { get; private set; }
 
         public void Begin() { }
         public void End() { }
@@ -63,11 +55,15 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class EffectParameter
     {
-        public object Value { get; private set; }
-        public EffectParameterCollection Elements { get { return members_; } }
-        public EffectParameterCollection StructureMembers { get { return members_; } }
+        public EffectParameter()
+        {
+            Elements = new EffectParameterCollection();
+            StructureMembers = new EffectParameterCollection();
+        }
 
-        private readonly EffectParameterCollection members_ = new EffectParameterCollection();
+        public object Value { get; private set; }
+        public EffectParameterCollection Elements { get; private set; }
+        public EffectParameterCollection StructureMembers { get; private set; }
 
         public void SetValue(object value) { Value = value; }
     }
