@@ -69,6 +69,10 @@ namespace Microsoft.Xna.Framework.Input
         private const int HOLD_MILLISECONDS = 150;
         private static readonly GamePadState[] states_ = new GamePadState[4];
         private static readonly Dictionary<string, long> pressedAt_ = new Dictionary<string, long>();
+        private static readonly Dictionary<string, Buttons> padOneButtons_ = new Dictionary<string, Buttons>
+        {
+            { "Enter", Input.Buttons.Start }, { "a", Input.Buttons.A }, { "b", Input.Buttons.B }, { "y", Input.Buttons.Y }
+        };
 
         public static GamePadState GetState(PlayerIndex index) { return states_[(int)index]; }
 
@@ -98,12 +102,8 @@ namespace Microsoft.Xna.Framework.Input
             }
             Func<string, bool> held = name => pressedAt_.ContainsKey(name) && now - pressedAt_[name] < HOLD_MILLISECONDS;
             Func<string, string, float> axis = (minus, plus) => (held(plus) ? 1 : 0) - (held(minus) ? 1 : 0);
-            Dictionary<string, Buttons> padOne = new Dictionary<string, Buttons>
-            {
-                { "Enter", Input.Buttons.Start }, { "a", Input.Buttons.A }, { "b", Input.Buttons.B }, { "y", Input.Buttons.Y }
-            };
             states_[0] = new GamePadState(new Vector2(axis("LeftArrow", "RightArrow"), axis("DownArrow", "UpArrow")), Vector2.Zero, 0, held("t") ? 1 : 0,
-                padOne.Keys.Where(held).Select(key => padOne[key]).ToArray());
+                padOneButtons_.Keys.Where(held).Select(key => padOneButtons_[key]).ToArray());
             states_[1] = new GamePadState(new Vector2(axis("j", "l"), axis("k", "i")), Vector2.Zero, 0, held("u") ? 1 : 0,
                 held("o") ? new[] { Input.Buttons.A } : new Buttons[0]);
         }
