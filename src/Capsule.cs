@@ -112,8 +112,9 @@ namespace SpaceTaxi
 
             orieCheck = Vector3.Dot(move3D, normal);
             // Only impacts with a normal-direction speed below BOUNCE_THRESHHOLD are bounced. A
-            // faster approach along the normal stops the capsule dead.
-            if (orieCheck < BOUNCE_THRESHHOLD)
+            // faster approach along the normal stops the capsule dead. The normal points away from
+            // the wall, so the approach speed is the negated dot product.
+            if (-orieCheck < BOUNCE_THRESHHOLD)
             {//rolling friction
 
                 // Undoing the last step backs the capsule out of the wall before it is reflected

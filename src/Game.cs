@@ -244,7 +244,7 @@ namespace SpaceTaxi
             {
                 gameSongInstance_.Pause();
             }
-            else if (introSongInstance_ != null && introSongInstance_.State == SoundState.Playing)
+            else if (introSongInstance_ != null && !introSongInstance_.IsDisposed && introSongInstance_.State == SoundState.Playing)
             {
                 introSongInstance_.Pause();
             }
@@ -376,7 +376,7 @@ namespace SpaceTaxi
         }
         /// <summary>
         /// Removes the arrow sprites added in loadLevel from the shared sprite manager and disposes
-        /// any music instances that are still live.
+        /// any music instances that are still live and the customers' avatar renderers.
         /// </summary>
         public void unloadLevel()
         {
@@ -401,6 +401,10 @@ namespace SpaceTaxi
             if (gameSongInstance2_ != null && !gameSongInstance2_.IsDisposed)
             {
                 gameSongInstance2_.Dispose();
+            }
+            foreach (Customer customer in customers_)
+            {
+                customer.avatarRenderer.Dispose();
             }
         }
         /// <summary>
@@ -1468,14 +1472,15 @@ namespace SpaceTaxi
             if (twoPlayers_)
             {
                 taxiTwo_.update(Game1.Controller2, gravitySources_);
+                // The second taxi is held one unit inside the level edges, as taxi one is, so its
+                // cell index stays inside the grid.
+                taxiTwo_.Position = new Vector3(Math.Max(MIN_LEVEL_X + 1, Math.Min(MAX_LEVEL_X - 1, taxiTwo_.Position.X)), Math.Max(MIN_LEVEL_Y + 1, Math.Min(MAX_LEVEL_Y - 1, taxiTwo_.Position.Y)), taxiTwo_.Position.Z);
                 #region collide TaxiTwo with walls
                 objectLines = getTaxiBox(taxiTwo_);
                 Vector2 taxiPos2 = Vector2.Zero;
                 taxiPos2.X = taxiTwo_.Position.X;
                 taxiPos2.Y = taxiTwo_.Position.Y;
                 Vector2 penetration2 = Vector2.Zero;
-                // The second taxi is not clamped to the level bounds in this method, so its cell
-                // index depends on it staying inside the grid.
                 if (Physics.checkMapCollision(buckets_[(int)(taxiTwo_.Position.X - MIN_LEVEL_X) / UP_BUCKET_STEP][(int)(taxiTwo_.Position.Y - MIN_LEVEL_Y) / RIGHT_BUCKET_STEP].lines, objectLines, out collisionNormal, out collisionPoint, Vector3.Up, taxiPos2, out penetration2))
                 {
                     taxiTwo_.handleCollision(collisionNormal, collisionPoint, Game1.Controller2, penetration2);
@@ -1774,7 +1779,7 @@ namespace SpaceTaxi
                         pos = new Vector3(-107, 219, 0);
                         break;
                     case 2:
-                        pos = new Vector3(-276, -105, 0);
+                        pos = new Vector3(-100, 500, 0);
                         break;
                     default:
                         pos = new Vector3(0, 400, 0);

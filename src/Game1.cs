@@ -422,7 +422,8 @@ namespace SpaceTaxi
                     if (storageDevice_ == null)
                     {
                         selectStorage();
-                        selectDevice = false;
+                        // A selector that failed to open is asked for again on the next update.
+                        selectDevice = !storageSelect;
                     }
                 }
             
@@ -434,9 +435,9 @@ namespace SpaceTaxi
             cameraViewMatrix = Matrix.CreateLookAt(cameraPosition, cameraLookAt, Vector3.Up);
 
             //Track how quicly we're updating
-            if ((gameTime.TotalRealTime.Milliseconds - lastTime) > time)
+            if (((float)gameTime.TotalRealTime.TotalMilliseconds - lastTime) > time)
             {
-                time = gameTime.TotalRealTime.Milliseconds - lastTime;
+                time = (float)gameTime.TotalRealTime.TotalMilliseconds - lastTime;
             }
             if (ticks == MAX_SPARKLES)
             {
@@ -444,7 +445,7 @@ namespace SpaceTaxi
                 ticks = 0;
             }
             ticks++;
-            lastTime = gameTime.TotalRealTime.Milliseconds;
+            lastTime = (float)gameTime.TotalRealTime.TotalMilliseconds;
 
             base.Update(gameTime);
         }
@@ -483,13 +484,13 @@ namespace SpaceTaxi
                 StateMachine.showDisconnectWarning();
                 return;
             }
+            FileStream fille = null;
             try
             {
                 storageContainer = storageDevice_.OpenContainer("CosmicCab");
                 String filename = Path.Combine(storageContainer.Path, player.Gamertag + ".sav");
 
                 //Check if the player's save file exists, and/or delete it
-                FileStream fille;
                 if (!File.Exists(filename))
                 {
                     fille = File.Create(filename);
@@ -510,6 +511,11 @@ namespace SpaceTaxi
             }
             catch (Exception e)
             {
+                // A failed write still closes the file and the container, so later opens work.
+                if (fille != null)
+                    fille.Close();
+                if (storageContainer != null)
+                    storageContainer.Dispose();
             }
         }
 

@@ -308,7 +308,9 @@ namespace SpaceTaxi
             List<PointLight> lights = getLights(lightList, maxLights);
 
             // The shader gets a light array indexed 0..count-1 plus numLights. maxLights must not
-            // exceed the array length declared in the effect.
+            // exceed the array length declared in the effect. numLights is set here too, so an
+            // empty list does not keep the last object's count.
+            lightEffect_.Parameters["numLights"].SetValue(lights.Count);
             for (int i = 0; i < lights.Count; i++)
             {
                 setLight(lights[i], i, lights.Count);

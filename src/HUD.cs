@@ -146,7 +146,7 @@ namespace SpaceTaxi
             // Starts at full health so the first frame draws a full bar before update() runs.
             healthUsage_ = 1.0f;
 
-            fuel1Usage_ = player.Fuel;
+            fuel1Usage_ = player.Fuel / 200.0f;
             playerOne_ = player;
             splitScreen_ = false;
         }
@@ -162,7 +162,7 @@ namespace SpaceTaxi
             fuel2Blue_ = Game1.ContentManager.Load<Texture2D>(@"Content\HUD\fuel2full");
             fuel2_= Game1.ContentManager.Load<Texture2D>(@"Content\HUD\fuel2empty");
             fuel2Usage_ = playerTwo.Fuel;
-            fuel1Usage_ = player.Fuel;
+            fuel1Usage_ = player.Fuel / 200.0f;
             playerOne_ = player;
             playerTwo_ = playerTwo;
             splitScreen_ = true;

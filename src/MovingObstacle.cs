@@ -238,7 +238,8 @@ namespace SpaceTaxi
 
         void translateCollisionData()
         {
-            Matrix trans = Matrix.CreateTranslation(pos_);
+            // Keeps the yaw reached by the last rotation about its pivot, as draw does.
+            Matrix trans = Matrix.CreateTranslation(-rotationPoint_ * 100) * Matrix.CreateFromYawPitchRoll(0, 0, yaw_) * Matrix.CreateTranslation(rotationPoint_ * 100) * Matrix.CreateTranslation(pos_);
             for (int i = 0; i < originalMeshData_.Count; ++i)
             {
                 LineSegment temp;
@@ -283,7 +284,7 @@ namespace SpaceTaxi
 
         public void update()
         {
-            // Resets the outline to the unrotated pose at pos_ every frame. A rotation step
+            // Resets the outline to the current pose at pos_ every frame. A rotation step
             // overwrites it straight after; a pause keeps it.
             translateCollisionData();
 
@@ -350,6 +351,8 @@ namespace SpaceTaxi
                     {
                         movVector_.X = 0;
                         movVector_.Y = 0;
+                        // The next rotation counts its own amount from zero.
+                        yawTotal_ = 0;
 
                         ++currentMovement_;
 
@@ -368,6 +371,7 @@ namespace SpaceTaxi
         public void draw(List<PointLight> lightList, int maxLights)
         {
             List<PointLight> calcLights = getLights(lightList, maxLights);
+            Game1.lightEffect.Parameters["numLights"].SetValue(calcLights.Count);
 
             for (int i = 0; i < calcLights.Count; i++)
             {

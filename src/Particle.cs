@@ -81,11 +81,9 @@ namespace SpaceTaxi {
 			// way.
 			rotation = ParticleSystem.RandomBetween(0.0f, (float)(Math.PI * 2.0));
 
-            this.graphic_.Alpha = alpha;
+            this.Alpha = alpha;
             this.graphic_.Position = new Vector3(position, 0);
-            // Sets the sprite scale directly, so the Scale property's backing field keeps its old
-            // value.
-            this.graphic_.Scale = scale;
+            this.Scale = scale;
 		}
 
 		public void Update(float dt) {

@@ -143,7 +143,7 @@ namespace SpaceTaxi {
                     player.reverseTurn();
                     player.Move = Vector2.Zero;
                 }
-                player.setCorrectionMove(-player.Move);
+                player.setCorrectionMove(correctionVec);
             }
             return returnValue;
         }

@@ -184,7 +184,11 @@ namespace SpaceTaxi
 			// at a fixed 32 by 32 units. Setting CameraPosition later does not rebuild it.
 			quad_ = new Quad( position, cameraPosition_ - position, cameraUp_, 32, 32);
 
+			alpha_ = 1;
+
 			quadVertexDecl_ = new VertexDeclaration(Game1.graphics.GraphicsDevice, VertexPositionNormalTexture.VertexElements);
+
+			world = Matrix.Identity;
 		}
 
 
@@ -267,10 +271,10 @@ namespace SpaceTaxi
             spriteShader_.End();
 
 			// The shader is shared, so alpha is put back to 1 and technique 0 is restored after an
-			// additive draw. Without this, the next sprite would inherit them.
+			// additive or NoDepth draw. Without this, the next sprite would inherit them.
 			spriteShader_.Parameters["spriteAlpha"].SetValue(1f);
 
-			if (additiveBlending_)
+			if (additiveBlending_ || noDepth_)
 				spriteShader_.CurrentTechnique = spriteShader_.Techniques[0];
 		}
 

@@ -38,6 +38,8 @@ namespace SpaceTaxi
     int LEVEL_CARD_HEIGHT = (int)(Game1.SCREEN_HEIGHT * .212);
 
     static int newLevel_ = 0;
+    // Set by newTwoPlayerGame, so a restart or the next level keeps two players; a menu clears it.
+    static bool twoPlayers_ = false;
 
     /* Control variables for title, levelcards, game, and end game score card */
     private const int LOAD_SCREEN_WIDTH = 1920;
@@ -206,7 +208,7 @@ namespace SpaceTaxi
     {
       // The new Game replaces game_, and the previous one becomes unreachable. The full collection
       // below runs while the load card is still showing.
-      game_ = new Game(loader_, newLevel_, false);
+      game_ = new Game(loader_, newLevel_, twoPlayers_);
       currState_ = STATE.GAME;
 
       //Attempt to force garbage collection on the now unreferenced previous game obj to save memory
@@ -219,6 +221,14 @@ namespace SpaceTaxi
     /// </summary>
     public static void newTwoPlayerGame(int newLevel)
     {
+      // The menu music stops as it does in newGame.
+      if (!menuMusicInstance_.IsDisposed && !menuMusicInstance2_.IsDisposed)
+      {
+        menuMusicInstance_.Dispose();
+        menuMusicInstance2_.Dispose();
+      }
+      newLevel_ = newLevel;
+      twoPlayers_ = true;
       game_ = new Game(loader_, newLevel, true);
       currState_ = STATE.GAME;
 
@@ -242,9 +252,10 @@ namespace SpaceTaxi
         fanfareInstance_.Stop();
       }
       currentMenu_ = newMenu;
+      twoPlayers_ = false;
       menu_ = new Menu(newMenu);
       // Menus reached through this method set currentMenu_. Menus assigned straight to menu_
-      // elsewhere leave it unchanged.
+      // elsewhere leave it unchanged, except the main menu that B opens.
       if (currState_ != STATE.MENU)
       {
         currState_ = STATE.MENU;
@@ -368,16 +379,18 @@ namespace SpaceTaxi
 
           // B goes back to the main menu from any menu except the main menu itself. On the
           // purchase menu, B skips ahead to the next level instead.
-          if (Game1.Controller1 != null && Game1.Controller1.bPressedEvent() && currentMenu_ != "Content/MainMenu.xml")
+          if (Game1.Controller1 != null && Game1.Controller1.bPressedEvent() && currentMenu_ != "Content/MainMenu.xml" && currentMenu_ != "Content/MainMenuDemo.xml")
           {
             if (currentMenu_ != "Content/Purchase.xml")
             {
               if (!Microsoft.Xna.Framework.GamerServices.Guide.IsTrialMode)
               {
+                currentMenu_ = "Content/MainMenu.xml";
                 menu_ = new Menu("Content/MainMenu.xml");
               }
               else
               {
+                currentMenu_ = "Content/MainMenuDemo.xml";
                 menu_ = new Menu("Content/MainMenuDemo.xml");
               }
             }

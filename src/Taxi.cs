@@ -705,8 +705,8 @@ namespace SpaceTaxi
                     {
                         cooldown_ -= 20;
                     }
-                    engineSound_.Volume = MIN_BOUNCE_THRESHHOLD * (cooldown_ / 100f);
-                    engineSound2_.Volume = MIN_BOUNCE_THRESHHOLD * (cooldown_ / 100f);
+                    engineSound_.Volume = MIN_BOUNCE_THRESHHOLD * Game1.volume * (cooldown_ / 100f);
+                    engineSound2_.Volume = MIN_BOUNCE_THRESHHOLD * Game1.volume * (cooldown_ / 100f);
                 }
 
                 if (hasCustomer_ && player.aPressedEvent())

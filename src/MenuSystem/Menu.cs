@@ -274,12 +274,16 @@ namespace SpaceTaxi.MenuSystem {
                         break;
                     } else if (startPressed) {
                         // Runs for pads that are not pressing Start once startPressed is set, and
-                        // checks whether Game1.playerIndex has signed in since then.
-                        SignedInGamer gamer = Microsoft.Xna.Framework.GamerServices.Gamer.SignedInGamers[Game1.playerIndex];
-                        if (gamer != null) {
-                            startMode_ = false;
-                            Game1.selectDevice = true;
-                            StateMachine.newMenu(nextMenu_);
+                        // checks whether Game1.playerIndex has signed in since then. As above, the
+                        // exception thrown without gamer services is ignored.
+                        try {
+                            SignedInGamer gamer = Microsoft.Xna.Framework.GamerServices.Gamer.SignedInGamers[Game1.playerIndex];
+                            if (gamer != null) {
+                                startMode_ = false;
+                                Game1.selectDevice = true;
+                                StateMachine.newMenu(nextMenu_);
+                            }
+                        } catch (Exception) {
                         }
                     }
                 }

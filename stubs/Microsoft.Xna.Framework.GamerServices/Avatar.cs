@@ -13,7 +13,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         public static AvatarDescription CreateRandom() { return new AvatarDescription(); }
     }
 
-    public class AvatarRenderer
+    public class AvatarRenderer : IDisposable
     {
         public AvatarRenderer(AvatarDescription description) { }
 
@@ -22,6 +22,8 @@ namespace Microsoft.Xna.Framework.GamerServices
         public Matrix Projection { get; set; }
 
         public void Draw(IList<Matrix> bones, AvatarExpression expression) { }
+
+        public void Dispose() { }
     }
 
     public class AvatarAnimation

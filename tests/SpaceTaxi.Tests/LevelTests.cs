@@ -78,6 +78,8 @@ namespace SpaceTaxi.Tests
             play.Frames(2);
             Assert.True(play.Taxi.HasCustomer);
             Assert.Equal(1, endpointArrows[0].Alpha);
+            // The arrows draw without depth, and the shared sprite shader is set back after them.
+            Assert.Same(Game1.spriteEffect.Techniques[0], Game1.spriteEffect.CurrentTechnique);
             play.Press(Buttons.A);
             Assert.True(Game.Capsule.Active);
             play.Frames(60);

@@ -87,6 +87,15 @@ namespace SpaceTaxi.Tests
             two.Position = customer;
             play.Frames(1);
             Assert.Equal(1, (int)Play.Get(play.Level, "customerCount_"));
+            two.Position = new Vector3(0, 600, 0);
+            play.Frames(1);
+            Assert.Equal(Game.MAX_LEVEL_Y - 1, two.Position.Y);
+
+            play.Press(Buttons.Start);
+            play.Choose(1);
+            play.Frames(1);
+            Assert.Equal(0, (int)Play.Get(play.Level, "levelNumber_"));
+            Assert.NotNull(Play.Get(play.Level, "taxiTwo_"));
         }
 
         [Fact]

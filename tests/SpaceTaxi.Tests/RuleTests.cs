@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using SpaceTaxi.MenuSystem;
 using Xunit;
 
@@ -46,7 +47,7 @@ namespace SpaceTaxi.Tests
         }
 
         [Fact]
-        public void ObstacleCollisionMeetsTheMovingBlockOnlyWhereItIs()
+        public void ObstacleCollisionMeetsTheMovingBlockOnlyWhereItIsAndAsItIsTurned()
         {
             Play play = new Play();
             play.StartGame();
@@ -58,6 +59,41 @@ namespace SpaceTaxi.Tests
             Assert.True(Physics.checkObstacleCollision(block.CollisionData, new List<Game.LineSegment> { Line(-30, 0, 0, 0) }, out normal, out point, Vector3.Zero, block));
             Assert.Equal(1, normal.Length(), 4);
             Assert.False(Physics.checkObstacleCollision(block.CollisionData, new List<Game.LineSegment> { Line(-90, 0, -60, 0) }, out normal, out point, Vector3.Zero, block));
+
+            Vector3 pos = (Vector3)Play.Get(block, "pos_");
+            ((System.Collections.IList)Play.Get(block, "movements_")).Clear();
+            Play.Set(block, "currentMovement_", 0);
+            block.addMovement(MovingObstacle.MOVE_TYPE.ROTATION, new Vector3(1, 0, 0), MathHelper.PiOver4, false, 2 * MathHelper.PiOver4);
+            block.addMovement(MovingObstacle.MOVE_TYPE.ROTATION, new Vector3(1, 0, 0), MathHelper.PiOver4, false, 2 * MathHelper.PiOver4);
+            block.addMovement(MovingObstacle.MOVE_TYPE.TRANSLATION, pos, 1, false, 0);
+            for (int i = 0; i < 5; i++)
+                block.update();
+            // Two quarter turns about the pivot 100 units to the right put the block 200 units
+            // right, and the move after them keeps that turn.
+            Vector2 centre = block.CollisionData.Aggregate(Vector2.Zero, (sum, line) => sum + line.a + line.b) / (2 * block.CollisionData.Count);
+            Assert.Equal(pos.X + 200, centre.X, 2);
+            Assert.Equal(pos.Y, centre.Y, 2);
+        }
+
+        [Fact]
+        public void ACapsuleBouncesOffASlowImpactAndStopsOnAFastOne()
+        {
+            Capsule capsule = new Capsule(null, Vector3.Zero, new Vector2(0, -1), 0, new Game.Customer(), 0);
+            capsule.handleCollision(Vector3.Up, new Vector2(0, -6));
+            Assert.Equal(0.7f, capsule.Move.Y, 4);
+            capsule = new Capsule(null, Vector3.Zero, new Vector2(0, -4), 0, new Game.Customer(), 0);
+            capsule.handleCollision(Vector3.Up, new Vector2(0, -6));
+            Assert.Equal(Vector2.Zero, capsule.Move);
+        }
+
+        [Fact]
+        public void ACameraFacingSpriteIsDrawnInPlaceAndOpaque()
+        {
+            new Play();
+            Sprite sprite = new Sprite(Game1.ContentManager.Load<Texture2D>("Content/HUD/RedArrow"), null, Vector3.Zero, Vector3.Backward, 1, Game1.spriteEffect);
+            sprite.draw();
+            Assert.Equal(Matrix.Identity, Game1.spriteEffect.Parameters["World"].Value);
+            Assert.Equal(1, sprite.Alpha);
         }
 
         [Fact]
