@@ -275,14 +275,14 @@ namespace SpaceTaxi
         }
         /// <summary>
         /// The loaders run in a set order. Collision lines and buckets need collision_, the arrow
-        /// sprites need the customer and endpoint counts, and REFUEL_DISTANCE (100) doubles as the
-        /// scale for model positions.
+        /// sprites need the customer and endpoint counts, and model positions are scaled by
+        /// Game1.LEVEL_SCALE (100).
         /// </summary>
         private void loadLevel(Game1 loader, string levelName)
         {
             #region load collisionData
             loader_ = loader;
-            loader_.loadModel(ref collision_, @"LevelData\" + levelName + @"\CollisionData", "GameObjects\\PlayerTaxis\\ball_texture", new Vector3(0, 0, 0), REFUEL_DISTANCE);
+            loader_.loadModel(ref collision_, @"LevelData\" + levelName + @"\CollisionData", "GameObjects\\PlayerTaxis\\ball_texture", new Vector3(0, 0, 0), Game1.LEVEL_SCALE);
 
             lineSegments_ = new List<LineSegment>();
             loadCollisionLines();
@@ -291,13 +291,12 @@ namespace SpaceTaxi
             #endregion
 
             #region load model
-            loader_ = loader;
-            loader_.loadModel(ref model_, @"LevelData\" + levelName + @"\Model", "GameObjects\\PlayerTaxis\\ball_texture", new Vector3(0, 0, 0), REFUEL_DISTANCE);
+            loader_.loadModel(ref model_, @"LevelData\" + levelName + @"\Model", "GameObjects\\PlayerTaxis\\ball_texture", new Vector3(0, 0, 0), Game1.LEVEL_SCALE);
             #endregion
 
             #region load customers
             GraphicalObject customers = new GraphicalObject();
-            loader_.loadModel(ref customers, @"LevelData\" + levelName + @"\CustomerCoords", "GameObjects\\PlayerTaxis\\ball_texture", new Vector3(0, 0, 0), REFUEL_DISTANCE);
+            loader_.loadModel(ref customers, @"LevelData\" + levelName + @"\CustomerCoords", "GameObjects\\PlayerTaxis\\ball_texture", new Vector3(0, 0, 0), Game1.LEVEL_SCALE);
             loadCustomers(customers);
 
             #endregion
@@ -305,11 +304,11 @@ namespace SpaceTaxi
             #region load endpoints
             endpoints_ = new List<Vector3>();
             GraphicalObject endpoints = new GraphicalObject();
-            loader_.loadModel(ref endpoints, @"LevelData\" + levelName + @"\EndPoints", "GameObjects\\PlayerTaxis\\ball_texture", new Vector3(0, 0, 0), REFUEL_DISTANCE);
+            loader_.loadModel(ref endpoints, @"LevelData\" + levelName + @"\EndPoints", "GameObjects\\PlayerTaxis\\ball_texture", new Vector3(0, 0, 0), Game1.LEVEL_SCALE);
             for (int i = 0; i < endpoints.getModel().Meshes.Count; ++i)
             {
                 // Endpoint positions are bone translations scaled by 100 into world units.
-                Vector3 endpoint = endpoints.getModel().Meshes[i].ParentBone.Transform.Translation * REFUEL_DISTANCE;
+                Vector3 endpoint = endpoints.getModel().Meshes[i].ParentBone.Transform.Translation * Game1.LEVEL_SCALE;
                 endpoints_.Add(endpoint);
             }
             #endregion
@@ -317,7 +316,7 @@ namespace SpaceTaxi
             #region load Gravity
             GraphicalObject gravityLocations = new GraphicalObject();
             // Gravity markers are loaded at scale 20, but their positions are still multiplied by
-            // REFUEL_DISTANCE in loadGravitySources.
+            // Game1.LEVEL_SCALE in loadGravitySources.
             loader_.loadModel(ref gravityLocations, @"LevelData\" + levelName + @"\GravityCoords", "GameObjects\\PlayerTaxis\\ball_texture", new Vector3(0, 0, 0), 20);
             loadGravitySources(gravityLocations);
             #endregion
@@ -325,10 +324,10 @@ namespace SpaceTaxi
             #region load fuel
             refuelPoints_ = new List<Vector3>();
             GraphicalObject refuels = new GraphicalObject();
-            loader_.loadModel(ref refuels, @"LevelData\" + levelName + @"\RefuelPoints", "GameObjects\\PlayerTaxis\\ball_texture", new Vector3(0, 0, 0), REFUEL_DISTANCE);
+            loader_.loadModel(ref refuels, @"LevelData\" + levelName + @"\RefuelPoints", "GameObjects\\PlayerTaxis\\ball_texture", new Vector3(0, 0, 0), Game1.LEVEL_SCALE);
             for (int i = 0; i < refuels.getModel().Meshes.Count; ++i)
             {
-                Vector3 endpoint = refuels.getModel().Meshes[i].ParentBone.Transform.Translation * REFUEL_DISTANCE;
+                Vector3 endpoint = refuels.getModel().Meshes[i].ParentBone.Transform.Translation * Game1.LEVEL_SCALE;
                 refuelPoints_.Add(endpoint);
             }
             #endregion
@@ -414,9 +413,9 @@ namespace SpaceTaxi
         private void loadMovingObstacles(string levelName)
         {
             GraphicalObject movingObstaclesModel = new GraphicalObject();
-            loader_.loadModel(ref movingObstaclesModel, @"LevelData\" + levelName + @"\MovableObjects\models", "GameObjects\\PlayerTaxis\\ball_texture", new Vector3(0, 0, 0), REFUEL_DISTANCE);
+            loader_.loadModel(ref movingObstaclesModel, @"LevelData\" + levelName + @"\MovableObjects\models", "GameObjects\\PlayerTaxis\\ball_texture", new Vector3(0, 0, 0), Game1.LEVEL_SCALE);
             GraphicalObject movingObstaclesCollision = new GraphicalObject();
-            loader_.loadModel(ref movingObstaclesCollision, @"LevelData\" + levelName + @"\MovableObjects\collisionData", "GameObjects\\PlayerTaxis\\ball_texture", new Vector3(0, 0, 0), REFUEL_DISTANCE);
+            loader_.loadModel(ref movingObstaclesCollision, @"LevelData\" + levelName + @"\MovableObjects\collisionData", "GameObjects\\PlayerTaxis\\ball_texture", new Vector3(0, 0, 0), Game1.LEVEL_SCALE);
             
             Texture2D tempTexture = loader_.loadTexture("defaultTexture");
             for (int i = 0; i < movingObstaclesModel.getModel().Meshes.Count; ++i)
@@ -606,54 +605,54 @@ namespace SpaceTaxi
             int bucketColumn = 0;
             // The grid is read from MIN_LEVEL_Y and the other static bounds when it is built, so
             // the constructor has to set those bounds before loadLevel runs.
-            for (int x = (int)MIN_LEVEL_X; x < MAX_LEVEL_X; x += UP_BUCKET_STEP)
+            for (int x = (int)MIN_LEVEL_X; x < MAX_LEVEL_X; x += RIGHT_BUCKET_STEP)
             {
 
                 buckets_.Add(new List<Bucket>());
-                for (int y = (int)MIN_LEVEL_Y; y < MAX_LEVEL_Y; y += RIGHT_BUCKET_STEP)
+                for (int y = (int)MIN_LEVEL_Y; y < MAX_LEVEL_Y; y += UP_BUCKET_STEP)
                 {
                     Bucket newBucket;
                     newBucket.lines = new List<LineSegment>();
 
 
-                    // Each cell's test box is grown by 4 units on every side, so a line just
-                    // outside a cell is still listed in it. A box moving across a cell border then
-                    // still meets nearby walls.
+                    // Each cell's test box is grown by BUCKET_COLLISION_EXTENTS (4 units) on every
+                    // side, so a line just outside a cell is still listed in it. A box moving across
+                    // a cell border then still meets nearby walls.
                     LineSegment topBucket = new LineSegment();
                     topBucket.a = Vector2.Zero;
                     topBucket.b = Vector2.Zero;
 
-                    topBucket.a.X = x - 4.0f;
-                    topBucket.a.Y = y + 100 + 4.0f;
-                    topBucket.b.X = x + 100 + 4.0f;
-                    topBucket.b.Y = y + 100 + 4.0f;
+                    topBucket.a.X = x - BUCKET_COLLISION_EXTENTS;
+                    topBucket.a.Y = y + UP_BUCKET_STEP + BUCKET_COLLISION_EXTENTS;
+                    topBucket.b.X = x + RIGHT_BUCKET_STEP + BUCKET_COLLISION_EXTENTS;
+                    topBucket.b.Y = y + UP_BUCKET_STEP + BUCKET_COLLISION_EXTENTS;
 
                     LineSegment rightBucket = new LineSegment();
                     rightBucket.a = Vector2.Zero;
                     rightBucket.b = Vector2.Zero;
 
-                    rightBucket.a.X = x + 100 + 4.0f;
-                    rightBucket.a.Y = y + 100 + 4.0f;
-                    rightBucket.b.X = x + 100 + 4.0f;
-                    rightBucket.b.Y = y - 4.0f;
+                    rightBucket.a.X = x + RIGHT_BUCKET_STEP + BUCKET_COLLISION_EXTENTS;
+                    rightBucket.a.Y = y + UP_BUCKET_STEP + BUCKET_COLLISION_EXTENTS;
+                    rightBucket.b.X = x + RIGHT_BUCKET_STEP + BUCKET_COLLISION_EXTENTS;
+                    rightBucket.b.Y = y - BUCKET_COLLISION_EXTENTS;
 
                     LineSegment bottomBucket = new LineSegment();
                     bottomBucket.a = Vector2.Zero;
                     bottomBucket.b = Vector2.Zero;
 
-                    bottomBucket.a.X = x - 4.0f;
-                    bottomBucket.a.Y = y - 4.0f;
-                    bottomBucket.b.X = x + 100 + 4.0f;
-                    bottomBucket.b.Y = y - 4.0f;
+                    bottomBucket.a.X = x - BUCKET_COLLISION_EXTENTS;
+                    bottomBucket.a.Y = y - BUCKET_COLLISION_EXTENTS;
+                    bottomBucket.b.X = x + RIGHT_BUCKET_STEP + BUCKET_COLLISION_EXTENTS;
+                    bottomBucket.b.Y = y - BUCKET_COLLISION_EXTENTS;
 
                     LineSegment leftBucket = new LineSegment();
                     leftBucket.a = Vector2.Zero;
                     leftBucket.b = Vector2.Zero;
 
-                    leftBucket.a.X = x - 4.0f;
-                    leftBucket.a.Y = y + 100 + 4.0f;
-                    leftBucket.b.X = x - 4.0f;
-                    leftBucket.b.Y = y - 4.0f;
+                    leftBucket.a.X = x - BUCKET_COLLISION_EXTENTS;
+                    leftBucket.a.Y = y + UP_BUCKET_STEP + BUCKET_COLLISION_EXTENTS;
+                    leftBucket.b.X = x - BUCKET_COLLISION_EXTENTS;
+                    leftBucket.b.Y = y - BUCKET_COLLISION_EXTENTS;
 
                     for (int i = 0; i < lineSegments_.Count; ++i)
                     {
@@ -721,7 +720,7 @@ namespace SpaceTaxi
             {
                 Vector3 pos = mesh.ParentBone.Transform.Translation;
                 pos.Z = 0;
-                pos *= REFUEL_DISTANCE;
+                pos *= Game1.LEVEL_SCALE;
                 GravitySource newGravitySource;
                 newGravitySource.pos = pos;
                 newGravitySource.strength = mesh.ParentBone.Transform.M11;
@@ -757,7 +756,7 @@ namespace SpaceTaxi
 
                 Vector3 pos = mesh.ParentBone.Transform.Translation;
                 pos.Z = 0;
-                pos *= REFUEL_DISTANCE;
+                pos *= Game1.LEVEL_SCALE;
 
                 Customer customer;
                 customer.pos = pos;
@@ -862,7 +861,7 @@ namespace SpaceTaxi
                 // A target off screen gets an arrow on the screen edge, pointing toward it.
                 if (endpoints_[customerIndex_].X > left && endpoints_[customerIndex_].X < right && endpoints_[customerIndex_].Y > bottom && endpoints_[customerIndex_].Y < top)
                 {
-                    endpointIndicators_[customerIndex_].Position = endpoints_[customerIndex_] + new Vector3(0, ENDPOINT_RANGE, 0);
+                    endpointIndicators_[customerIndex_].Position = endpoints_[customerIndex_] + new Vector3(0, 10, 0);
                     endpointIndicators_[customerIndex_].Yaw = MathHelper.Pi;
                 }
                 else
@@ -1220,7 +1219,7 @@ namespace SpaceTaxi
                 // The horizontal camera border of 265 is scaled by the screen aspect ratio
                 // compared with 16:9. This keeps the camera's visible edge at the level edge on
                 // screens of other shapes.
-                float regularScreenWidthToHeightRatio = (float)Game1.SCREEN_WIDTH / (float)Game1.SCREEN_HEIGHT;
+                float regularScreenWidthToHeightRatio = (float)Game1.SCREEN_WIDTH / Game1.SCREEN_HEIGHT;
 
                 float cameraHorizBorder = 265 * (regularScreenWidthToHeightRatio / wideScreenWidthToHeightRatio);
                 float cameraVertBorder = 140;
@@ -1232,7 +1231,7 @@ namespace SpaceTaxi
             HUD_.update();
             //increment timer
             if (!endLevel_)
-                timer_ += 26;
+                timer_ += Game1.FRAME_TIME;
 
             // Time running out ends the level as a loss. The endLevel_ guard stops endLevel from
             // running twice, which would dispose the music again and report the result twice.
@@ -1360,9 +1359,8 @@ namespace SpaceTaxi
             // The cell is found from the position already clamped above. For example, x = 0 gives
             // (0 + 490) / 100 = 4.9, which becomes column 4. The clamp to MAX_LEVEL_X - 1 keeps
             // the index at most 9: (489 + 490) / 100 = 9.79, which becomes 9. Checking collision
-            // before the clamp could index past the grid. The divisor is REFUEL_DISTANCE, which
-            // equals the 100-unit cell step.
-            if (Physics.checkMapCollisionTwo(buckets_[(int)((taxi_.Position.X - MIN_LEVEL_X) / REFUEL_DISTANCE)][(int)(taxi_.Position.Y - MIN_LEVEL_Y) / UP_BUCKET_STEP].lines, objectLines, out collisionNormal, out collisionPoint, Vector3.Up, taxiPos, out penetration, taxi_))
+            // before the clamp could index past the grid.
+            if (Physics.checkMapCollisionTwo(buckets_[(int)((taxi_.Position.X - MIN_LEVEL_X) / RIGHT_BUCKET_STEP)][(int)(taxi_.Position.Y - MIN_LEVEL_Y) / UP_BUCKET_STEP].lines, objectLines, out collisionNormal, out collisionPoint, Vector3.Up, taxiPos, out penetration, taxi_))
             {
                 taxi_.handleCollision(collisionNormal, collisionPoint, Game1.Controller1, penetration);
             }
@@ -1481,7 +1479,7 @@ namespace SpaceTaxi
                 taxiPos2.X = taxiTwo_.Position.X;
                 taxiPos2.Y = taxiTwo_.Position.Y;
                 Vector2 penetration2 = Vector2.Zero;
-                if (Physics.checkMapCollision(buckets_[(int)(taxiTwo_.Position.X - MIN_LEVEL_X) / UP_BUCKET_STEP][(int)(taxiTwo_.Position.Y - MIN_LEVEL_Y) / RIGHT_BUCKET_STEP].lines, objectLines, out collisionNormal, out collisionPoint, Vector3.Up, taxiPos2, out penetration2))
+                if (Physics.checkMapCollision(buckets_[(int)(taxiTwo_.Position.X - MIN_LEVEL_X) / RIGHT_BUCKET_STEP][(int)(taxiTwo_.Position.Y - MIN_LEVEL_Y) / UP_BUCKET_STEP].lines, objectLines, out collisionNormal, out collisionPoint, Vector3.Up, taxiPos2, out penetration2))
                 {
                     taxiTwo_.handleCollision(collisionNormal, collisionPoint, Game1.Controller2, penetration2);
                 }
@@ -1562,7 +1560,7 @@ namespace SpaceTaxi
                 {
                     // Compute an avatar rendering world matrix from the bone position, height scale and 3D schematic scaling.
                     Matrix world = Matrix.CreateFromYawPitchRoll(MathHelper.Pi, MathHelper.PiOver4, 0) *
-                                                                    Matrix.CreateScale(ENDPOINT_RANGE) *
+                                                                    Matrix.CreateScale(10) *
                                                                     Matrix.CreateTranslation(customer.pos);
                     currentBoneTransforms = customer.floatAnimation.BoneTransforms;
                     customer.avatarRenderer.World = world;
@@ -1656,7 +1654,6 @@ namespace SpaceTaxi
         /// </summary>
         public static int getStarRating(int level, int timer)
         {
-            int rating = 0;
             int[] times = getStarTimes(level);
 
             if (timer < times[0])
