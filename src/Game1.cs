@@ -229,8 +229,8 @@ namespace SpaceTaxi
             // integer maths. For example, at 1280 wide, 60 becomes 40 and 30 becomes 20.
             SAFE_ZONE = (SAFE_ZONE * Game1.SCREEN_WIDTH) / DEFAULT_WIDTH;
             SAFE_ZONE_HORIZONTAL = (SAFE_ZONE_HORIZONTAL * Game1.SCREEN_WIDTH) / DEFAULT_WIDTH;
-            SCREEN_X_RATIO = Game1.SCREEN_WIDTH / 1920.0f;
-            SCREEN_Y_RATIO = Game1.SCREEN_HEIGHT / 1080.0f;
+            SCREEN_X_RATIO = Game1.SCREEN_WIDTH / (float)DEFAULT_WIDTH;
+            SCREEN_Y_RATIO = Game1.SCREEN_HEIGHT / (float)DEFAULT_HEIGHT;
 
             graphics.PreferredBackBufferWidth = SCREEN_WIDTH;
             graphics.PreferredBackBufferHeight = SCREEN_HEIGHT;
@@ -439,7 +439,7 @@ namespace SpaceTaxi
             {
                 time = (float)gameTime.TotalRealTime.TotalMilliseconds - lastTime;
             }
-            if (ticks == MAX_SPARKLES)
+            if (ticks == 100)
             {
                 time = 0;
                 ticks = 0;
@@ -484,7 +484,7 @@ namespace SpaceTaxi
                 StateMachine.showDisconnectWarning();
                 return;
             }
-            FileStream fille = null;
+            FileStream file = null;
             try
             {
                 storageContainer = storageDevice_.OpenContainer("CosmicCab");
@@ -493,17 +493,17 @@ namespace SpaceTaxi
                 //Check if the player's save file exists, and/or delete it
                 if (!File.Exists(filename))
                 {
-                    fille = File.Create(filename);
-                    saveProfile(ref fille);
-                    fille.Close();
+                    file = File.Create(filename);
+                    saveProfile(ref file);
+                    file.Close();
                 }
                 else
                 {
                     // Truncate empties the existing file before writing, so a failure after this
                     // point leaves a short or empty save and no backup.
-                    fille = File.Open(filename, FileMode.Truncate);
-                    saveProfile(ref fille);
-                    fille.Close();
+                    file = File.Open(filename, FileMode.Truncate);
+                    saveProfile(ref file);
+                    file.Close();
                 }
 
                 storageContainer.Dispose();
@@ -512,27 +512,27 @@ namespace SpaceTaxi
             catch (Exception e)
             {
                 // A failed write still closes the file and the container, so later opens work.
-                if (fille != null)
-                    fille.Close();
+                if (file != null)
+                    file.Close();
                 if (storageContainer != null)
                     storageContainer.Dispose();
             }
         }
 
         /*******
-         * Save profile should only be called when File fille is not null.
+         * Save profile should only be called when file is not null.
          *******/
-        private static void saveProfile(ref FileStream fille)
+        private static void saveProfile(ref FileStream file)
         {
             // File layout: one int for levelsCompleted, then one int per completed level, each
             // taken from BitConverter in machine byte order. loadPlayer reads exactly this
             // sequence, so both methods must change together.
-            fille.Write(BitConverter.GetBytes(playerProfile.levelsCompleted), 0, sizeof(int));
+            file.Write(BitConverter.GetBytes(playerProfile.levelsCompleted), 0, sizeof(int));
 
             //For each level store the best time. 
             for (int i = 0; i < playerProfile.levelsCompleted; i++)
             {
-                fille.Write(BitConverter.GetBytes(playerProfile.times[i]), 0, sizeof(int));
+                file.Write(BitConverter.GetBytes(playerProfile.times[i]), 0, sizeof(int));
             }
         }
         
@@ -559,21 +559,21 @@ namespace SpaceTaxi
             newPlayer = false;
 
             //Create a filestream for input:
-            FileStream fille = File.Open(filename, FileMode.Open);
+            FileStream file = File.Open(filename, FileMode.Open);
             //For player info
             Byte[] data = new Byte[sizeof(int)];
 
             // Levels completed
-            fille.Read(data, 0, sizeof(int));
+            file.Read(data, 0, sizeof(int));
             playerProfile.levelsCompleted = BitConverter.ToInt32(data, 0);
             playerProfile.times = new List<int>();
 
             for (int i = 0; i < playerProfile.levelsCompleted; i++)
             {
-                fille.Read(data, 0, sizeof(int));
+                file.Read(data, 0, sizeof(int));
                 playerProfile.times.Add(BitConverter.ToInt32(data, 0));
             }
-            fille.Close();
+            file.Close();
 
             storageContainer.Dispose();
         }
