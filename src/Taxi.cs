@@ -139,13 +139,9 @@ namespace SpaceTaxi
 
             loader_ = loader;
             loader_.loadModel(ref graphics_, @"GameObjects\PlayerTaxis\model", @"GameObjects\PlayerTaxis\texture", startPos, TAXI_SCALE);
-            loader_ = loader;
             loader_.loadModel(ref graphics1_, @"GameObjects\PlayerTaxis\ball", @"GameObjects\PlayerTaxis\ball_texture", startPos, 1f);
-            loader_ = loader;
             loader_.loadModel(ref graphics2_, @"GameObjects\PlayerTaxis\ball", @"GameObjects\PlayerTaxis\ball_texture", startPos, 1f);
-            loader_ = loader;
             loader_.loadModel(ref graphics3_, @"GameObjects\PlayerTaxis\ball", @"GameObjects\PlayerTaxis\ball_texture", startPos, 1f);
-            loader_ = loader;
             loader_.loadModel(ref graphics4_, @"GameObjects\PlayerTaxis\ball", @"GameObjects\PlayerTaxis\ball_texture", startPos, 1f);
             texture_ = Game1.ContentManager.Load<Texture2D>(@"Content\GameObjects\PlayerTaxis\texture");
             texture2_ = Game1.ContentManager.Load<Texture2D>(@"Content\GameObjects\PlayerTaxis\texture");
@@ -159,7 +155,7 @@ namespace SpaceTaxi
             engineSound2_.IsLooped = true;
             // Only the volume is set here. The instance is stopped, and update replaces it with a
             // new instance once thrust starts.
-            engineSound2_.Volume = MIN_BOUNCE_THRESHHOLD;
+            engineSound2_.Volume = 0.1f;
             engineSound2_.Stop();
 
             thumpSoundEffect_ = loader.Content.Load<SoundEffect>(@"SoundEffects\Bounce");
@@ -252,7 +248,7 @@ namespace SpaceTaxi
             // space) is tested against a short segment from the contact point going 0.1 along each
             // axis. If that misses, a contact within 5 units of either bottom corner still counts
             // as a bottom hit.
-            if (Physics.LineLineIntersect( (boundingRectangle_[2] +PositionVector), (boundingRectangle_[3]+ PositionVector), (collisionPoint), collisionPoint + new Vector2(MIN_BOUNCE_THRESHHOLD,MIN_BOUNCE_THRESHHOLD), ref L2P, out intPoint) )
+            if (Physics.LineLineIntersect( (boundingRectangle_[2] +PositionVector), (boundingRectangle_[3]+ PositionVector), (collisionPoint), collisionPoint + new Vector2(0.1f, 0.1f), ref L2P, out intPoint) )
             {
                 return true;
             }
@@ -354,7 +350,7 @@ namespace SpaceTaxi
                 // The cast truncates, so any scaled impact below 1 costs no health at all.
                 health_ -= (int)dot2;
 
-                if (dot2 >= BOTTOM_IMPACT_MULTIPLIER && Game1.vibration)
+                if (dot2 >= 1 && Game1.vibration)
                 {
                     vibrationTimer_ = HIT_VIBRATION_LENGTH;
                     GamePad.SetVibration(player.Player, 1f, 0);
@@ -428,7 +424,7 @@ namespace SpaceTaxi
                  dot2 *= IMPACT_MULTIPLIER;
                  health_ -= (int)dot2;
 
-                 if (dot2 >= BOTTOM_IMPACT_MULTIPLIER && Game1.vibration)
+                 if (dot2 >= 1 && Game1.vibration)
                  {
                      vibrationTimer_ = HIT_VIBRATION_LENGTH;
                      GamePad.SetVibration(player.Player, 1f, 0);
@@ -494,7 +490,7 @@ namespace SpaceTaxi
             shootCustomerSoundInstance_.Play();
 
             /*Temporary add of smoke */
-            Game1.smoke2.AddParticles(new Vector2(SpaceTaxi.Game.Capsule.Position.X, SpaceTaxi.Game.Capsule.Position.Y));
+            Game1.smoke2.AddParticles(new Vector2(Game.Capsule.Position.X, Game.Capsule.Position.Y));
         }
 
         /// <summary>
@@ -631,7 +627,7 @@ namespace SpaceTaxi
 
             if(hasCustomer_)
             {
-                SpaceTaxi.Game.Capsule.Position = position_;
+                Game.Capsule.Position = position_;
             }
 
 
@@ -645,7 +641,7 @@ namespace SpaceTaxi
                 {
                     if(hasCustomer_)
                     {
-                        SpaceTaxi.Game.Capsule.Position = position_;
+                        Game.Capsule.Position = position_;
                         float amount = ParticleSystem.RandomBetween(2f, 10f);
                         for (int i = 2; i < amount; i++)
                         {
@@ -673,13 +669,13 @@ namespace SpaceTaxi
                     if (engineSound_.State == SoundState.Stopped)
                     {
                         engineSound_ = engineSoundEffect_.CreateInstance();
-                        engineSound_.Volume = MIN_BOUNCE_THRESHHOLD;
+                        engineSound_.Volume = 0.1f;
                         engineSound2_ = engineSoundEffect_.CreateInstance();
-                        engineSound2_.Volume = MIN_BOUNCE_THRESHHOLD;
+                        engineSound2_.Volume = 0.1f;
                         engineSound2_.Play();
                     }
-                    engineSound_.Volume = MIN_BOUNCE_THRESHHOLD * Game1.volume;
-                    engineSound2_.Volume = MIN_BOUNCE_THRESHHOLD * Game1.volume;
+                    engineSound_.Volume = 0.1f * Game1.volume;
+                    engineSound2_.Volume = 0.1f * Game1.volume;
 
                     // The engine fades out over 5 frames once thrust stops, as cooldown_ drops 100
                     // → 0 in steps of 20 and the volume scales with cooldown_/100.
@@ -705,8 +701,8 @@ namespace SpaceTaxi
                     {
                         cooldown_ -= 20;
                     }
-                    engineSound_.Volume = MIN_BOUNCE_THRESHHOLD * Game1.volume * (cooldown_ / 100f);
-                    engineSound2_.Volume = MIN_BOUNCE_THRESHHOLD * Game1.volume * (cooldown_ / 100f);
+                    engineSound_.Volume = 0.1f * Game1.volume * (cooldown_ / 100f);
+                    engineSound2_.Volume = 0.1f * Game1.volume * (cooldown_ / 100f);
                 }
 
                 if (hasCustomer_ && player.aPressedEvent())
@@ -714,7 +710,7 @@ namespace SpaceTaxi
                     // The pod is launched from the taxi's position at 1.5 times the facing
                     // direction plus 75% of the taxi's velocity. Its yaw is turned by pi (half a
                     // turn).
-                    SpaceTaxi.Game.Capsule = new Capsule(loader_, position_, facing2D * 1.5f + move_ * 0.75f, yaw_ - (float)Math.PI, customer_, gravity_);
+                    Game.Capsule = new Capsule(loader_, position_, facing2D * 1.5f + move_ * 0.75f, yaw_ - (float)Math.PI, customer_, gravity_);
                     hasCustomer_ = false;
                     shootCustomerSoundInstance_.Volume = Game1.volume / 2;
                     shootCustomerSoundInstance_.Play();
@@ -728,9 +724,9 @@ namespace SpaceTaxi
 
 
             /* Gravity Check*/
-            if (!SpaceTaxi.Game.yDown)
+            if (!Game.yDown)
             {
-                if (gravity_ == (int) SpaceTaxi.Game.Player.Type.REVERSE_TYPE)
+                if (gravity_ == (int)Game.Player.Type.REVERSE_TYPE)
                 {
                     foreach (GravitySource gravitySource in gravitySources_)
                     {
@@ -744,8 +740,8 @@ namespace SpaceTaxi
                         if (forceLength > 1 && forceLength < gravitySource.strength * 1.65f  && !collide_)
                         {
                             forceDirection.Normalize();
-                            move_.X -= forceDirection.X * 4 / (forceLength * 30);
-                            move_.Y -= forceDirection.Y * 4 / (forceLength * 30);
+                            move_.X -= forceDirection.X * GRAVITY_MODIFIER / (forceLength * 30);
+                            move_.Y -= forceDirection.Y * GRAVITY_MODIFIER / (forceLength * 30);
                         }
                         else if (collide_)
                         {
@@ -756,7 +752,7 @@ namespace SpaceTaxi
                         }
                     }
                 }
-                else if (gravity_ == (int) SpaceTaxi.Game.Player.Type.STANDARD_TYPE)
+                else if (gravity_ == (int)Game.Player.Type.STANDARD_TYPE)
                 {
                     foreach (GravitySource gravitySource in gravitySources_)
                     {
@@ -784,7 +780,7 @@ namespace SpaceTaxi
                 }
             }
 
-            if (SpaceTaxi.Game.yDown && !collide_)
+            if (Game.yDown && !collide_)
             {
                 move_.Y -= GRAVITY;
             }
