@@ -240,7 +240,7 @@ namespace SpaceTaxi
 
             if (!Game.yDown)
             {
-                if (gravity_ == 2)
+                if (gravity_ == (int)Game.Player.Type.REVERSE_TYPE)
                 {
 
                     foreach (Game.GravitySource gs in gravitySources_)
@@ -266,7 +266,7 @@ namespace SpaceTaxi
                             collide_ = false;
                     }
                 }
-                else if (gravity_ == 1)
+                else if (gravity_ == (int)Game.Player.Type.STANDARD_TYPE)
                 {
                     foreach (Game.GravitySource gs in gravitySources_)
                     {
@@ -315,7 +315,7 @@ namespace SpaceTaxi
 
             // Pi is added to the pitch argument so the avatar is turned to face the other way, and
             // the avatar is drawn at ten times scale.
-            Matrix world = Matrix.CreateTranslation(new Vector3(0,-1,0)) * Matrix.CreateFromYawPitchRoll(rotEuhlerVals.Z, rotEuhlerVals.Y + 3.1415927f, rotEuhlerVals.X) * Matrix.CreateScale(10) * Matrix.CreateTranslation(customer_.pos);
+            Matrix world = Matrix.CreateTranslation(new Vector3(0,-1,0)) * Matrix.CreateFromYawPitchRoll(rotEuhlerVals.Z, rotEuhlerVals.Y + MathHelper.Pi, rotEuhlerVals.X) * Matrix.CreateScale(10) * Matrix.CreateTranslation(customer_.pos);
             currentBoneTransforms = customer_.waveAnimation.BoneTransforms;
             customer_.avatarRenderer.World = world;
             customer_.avatarRenderer.View = Game1.cameraViewMatrix;
