@@ -320,14 +320,14 @@ namespace SpaceTaxi {
             //Given two lines, the function checks if they intersect, if so it returns the point and normal at the intersection.
             double S, T;
             // This is the 2D cross product of the two directions; zero means parallel.
-            double numer = (b.X - a.X) * (d.Y - c.Y) - (b.Y - a.Y) * (d.X - c.X);
-            if (numer == 0.0) return false;
-            double denom = (a.Y - c.Y) * (d.X - c.X) - (a.X - c.X) * (d.Y - c.Y);
+            double denom = (b.X - a.X) * (d.Y - c.Y) - (b.Y - a.Y) * (d.X - c.X);
+            if (denom == 0.0) return false;
+            double numerS = (a.Y - c.Y) * (d.X - c.X) - (a.X - c.X) * (d.Y - c.Y);
             // S and T are the fractions along a to b and c to d. Example: a(0,0) b(2,0), c(1,-1)
             // d(1,1) give S = 0.5, T = 0.5, point (1,0).
-            S = denom/numer;
-            double ops = (a.Y - c.Y) * (b.X - a.X) - (a.X - c.X) * (b.Y - a.Y);
-            T = ops/numer;
+            S = numerS/denom;
+            double numerT = (a.Y - c.Y) * (b.X - a.X) - (a.X - c.X) * (b.Y - a.Y);
+            T = numerT/denom;
             if (S < 0 || S > 1 || T < 0 || T > 1) return false;
             point.X = (float)(a.X + (S * (b.X - a.X)));
             point.Y = (float)(a.Y + (S * (b.Y - a.Y)));
