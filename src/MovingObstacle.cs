@@ -100,7 +100,7 @@ namespace SpaceTaxi
                 // are accepted but add nothing, so no PAUSE movement comes from the file.
                 if (moveType == "Translation")
                 {
-                    addMovement(MOVE_TYPE.TRANSLATION, new Vector3(float.Parse(node.Attributes["posX"].Value)*100, float.Parse(node.Attributes["posY"].Value)*100, 0),
+                    addMovement(MOVE_TYPE.TRANSLATION, new Vector3(float.Parse(node.Attributes["posX"].Value) * scale_, float.Parse(node.Attributes["posY"].Value) * scale_, 0),
                         float.Parse(node.Attributes["speed"].Value), bool.Parse(node.Attributes["loop"].Value), 0);
                 }
                 else if (moveType == "Rotation")
@@ -159,15 +159,15 @@ namespace SpaceTaxi
 
                 // Each triangle yields three edges projected onto the X/Z plane, with model Z
                 // becoming 2D Y, scaled by 100.
-                ls.a.X = vertices[indices[(i * 3) + 0] * 2].X * 100;
-                ls.a.Y = vertices[indices[(i * 3) + 0] * 2].Z * 100;
-                ls.b.X = vertices[indices[(i * 3) + 1] * 2].X * 100;
-                ls.b.Y = vertices[indices[(i * 3) + 1] * 2].Z * 100;
+                ls.a.X = vertices[indices[(i * 3) + 0] * 2].X * scale;
+                ls.a.Y = vertices[indices[(i * 3) + 0] * 2].Z * scale;
+                ls.b.X = vertices[indices[(i * 3) + 1] * 2].X * scale;
+                ls.b.Y = vertices[indices[(i * 3) + 1] * 2].Z * scale;
 
                 // An edge already stored is removed instead of added again, so an edge shared by
                 // two triangles cancels out and the edges left form the outline. Removing from
                 // both lists at the same index keeps them aligned.
-                int dupIndex = SpaceTaxi.Game.checkDuplicateLines(ls, originalMeshData_);
+                int dupIndex = Game.checkDuplicateLines(ls, originalMeshData_);
 
                 if (dupIndex == -1)
                 {
@@ -182,12 +182,12 @@ namespace SpaceTaxi
                 }
 
                 //Line 2
-                ls.a.X = vertices[indices[(i * 3) + 1] * 2].X * 100;
-                ls.a.Y = vertices[indices[(i * 3) + 1] * 2].Z * 100;
-                ls.b.X = vertices[indices[(i * 3) + 2] * 2].X * 100;
-                ls.b.Y = vertices[indices[(i * 3) + 2] * 2].Z * 100;
+                ls.a.X = vertices[indices[(i * 3) + 1] * 2].X * scale;
+                ls.a.Y = vertices[indices[(i * 3) + 1] * 2].Z * scale;
+                ls.b.X = vertices[indices[(i * 3) + 2] * 2].X * scale;
+                ls.b.Y = vertices[indices[(i * 3) + 2] * 2].Z * scale;
 
-                dupIndex = SpaceTaxi.Game.checkDuplicateLines(ls, originalMeshData_);
+                dupIndex = Game.checkDuplicateLines(ls, originalMeshData_);
 
                 if (dupIndex == -1)
                 {
@@ -201,12 +201,12 @@ namespace SpaceTaxi
                 }
 
                 //Line 3
-                ls.a.X = vertices[indices[(i * 3) + 2] * 2].X * 100;
-                ls.a.Y = vertices[indices[(i * 3) + 2] * 2].Z * 100;
-                ls.b.X = vertices[indices[(i * 3) + 0] * 2].X * 100;
-                ls.b.Y = vertices[indices[(i * 3) + 0] * 2].Z * 100;
+                ls.a.X = vertices[indices[(i * 3) + 2] * 2].X * scale;
+                ls.a.Y = vertices[indices[(i * 3) + 2] * 2].Z * scale;
+                ls.b.X = vertices[indices[(i * 3) + 0] * 2].X * scale;
+                ls.b.Y = vertices[indices[(i * 3) + 0] * 2].Z * scale;
 
-                dupIndex = SpaceTaxi.Game.checkDuplicateLines(ls, originalMeshData_);
+                dupIndex = Game.checkDuplicateLines(ls, originalMeshData_);
 
                 if (dupIndex == -1)
                 {
@@ -226,7 +226,7 @@ namespace SpaceTaxi
             // Rotates about the pivot (mov times 100) around the Z axis, then places the result at
             // pos_. It is rebuilt from the original segments each time, so rounding never
             // accumulates.
-            Matrix rot = Matrix.CreateTranslation(-currMove.mov * 100) * Matrix.CreateFromYawPitchRoll(0, 0, yaw_) * Matrix.CreateTranslation(currMove.mov * 100) * Matrix.CreateTranslation(pos_);
+            Matrix rot = Matrix.CreateTranslation(-currMove.mov * scale_) * Matrix.CreateFromYawPitchRoll(0, 0, yaw_) * Matrix.CreateTranslation(currMove.mov * scale_) * Matrix.CreateTranslation(pos_);
             for (int i = 0; i < originalMeshData_.Count; ++i)
             {
                 LineSegment temp;
@@ -239,7 +239,7 @@ namespace SpaceTaxi
         void translateCollisionData()
         {
             // Keeps the yaw reached by the last rotation about its pivot, as draw does.
-            Matrix trans = Matrix.CreateTranslation(-rotationPoint_ * 100) * Matrix.CreateFromYawPitchRoll(0, 0, yaw_) * Matrix.CreateTranslation(rotationPoint_ * 100) * Matrix.CreateTranslation(pos_);
+            Matrix trans = Matrix.CreateTranslation(-rotationPoint_ * scale_) * Matrix.CreateFromYawPitchRoll(0, 0, yaw_) * Matrix.CreateTranslation(rotationPoint_ * scale_) * Matrix.CreateTranslation(pos_);
             for (int i = 0; i < originalMeshData_.Count; ++i)
             {
                 LineSegment temp;
@@ -268,10 +268,10 @@ namespace SpaceTaxi
             if (currMove.moveType == MOVE_TYPE.ROTATION)
             {
                 // Rotate point backwards
-                Matrix rot = Matrix.CreateTranslation(-pos_) * (Matrix.CreateTranslation(-currMove.mov * 100) * Matrix.CreateFromYawPitchRoll(0, 0, -yaw_) * Matrix.CreateTranslation(currMove.mov * 100));
+                Matrix rot = Matrix.CreateTranslation(-pos_) * (Matrix.CreateTranslation(-currMove.mov * scale_) * Matrix.CreateFromYawPitchRoll(0, 0, -yaw_) * Matrix.CreateTranslation(currMove.mov * scale_));
                 Vector2 rotatedPoint = Vector2.Transform(point, rot);
                 // Rotate point forwards
-                rot = Matrix.CreateTranslation(-currMove.mov * 100) * Matrix.CreateFromYawPitchRoll(0, 0, (yaw_ + currMove.speed)) * Matrix.CreateTranslation(currMove.mov * 100) * Matrix.CreateTranslation(pos_);
+                rot = Matrix.CreateTranslation(-currMove.mov * scale_) * Matrix.CreateFromYawPitchRoll(0, 0, (yaw_ + currMove.speed)) * Matrix.CreateTranslation(currMove.mov * scale_) * Matrix.CreateTranslation(pos_);
                 rotatedPoint = Vector2.Transform(rotatedPoint, rot);
 
                 // Calculate difference between points, that's how much we need to move
