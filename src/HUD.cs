@@ -38,18 +38,18 @@ namespace SpaceTaxi
         /// Gauge sizes are authored against a 1920x1080 layout and scaled to the current screen;
         /// integer math truncates, so at 1280 wide the 440 px fuel graphic becomes 293 px.
         /// </summary>
-        int FUEL_GUAGE_WIDTH = Game1.SCREEN_WIDTH * FUEL_GRAPHIC_WIDTH / 1920;
-        int FUEL_GUAGE_HEIGHT = Game1.SCREEN_HEIGHT * FUEL_GRAPHIC_HEIGHT / 1080;
-        int LABEL_WIDTH = Game1.SCREEN_WIDTH * LABEL_GRAPHIC_WIDTH / 1920;
-        int LABEL_HEIGHT = Game1.SCREEN_HEIGHT * LABEL_GRAPHIC_HEIGHT / 1080;
-        int TIME_WIDTH = Game1.SCREEN_WIDTH * TIME_GRAPHIC_WIDTH / 1920;
-        int TIME_HEIGHT = Game1.SCREEN_HEIGHT * TIME_GRAPHIC_HEIGHT / 1080;
+        int FUEL_GUAGE_WIDTH = Game1.SCREEN_WIDTH * FUEL_GRAPHIC_WIDTH / Game1.DEFAULT_WIDTH;
+        int FUEL_GUAGE_HEIGHT = Game1.SCREEN_HEIGHT * FUEL_GRAPHIC_HEIGHT / Game1.DEFAULT_HEIGHT;
+        int LABEL_WIDTH = Game1.SCREEN_WIDTH * LABEL_GRAPHIC_WIDTH / Game1.DEFAULT_WIDTH;
+        int LABEL_HEIGHT = Game1.SCREEN_HEIGHT * LABEL_GRAPHIC_HEIGHT / Game1.DEFAULT_HEIGHT;
+        int TIME_WIDTH = Game1.SCREEN_WIDTH * TIME_GRAPHIC_WIDTH / Game1.DEFAULT_WIDTH;
+        int TIME_HEIGHT = Game1.SCREEN_HEIGHT * TIME_GRAPHIC_HEIGHT / Game1.DEFAULT_HEIGHT;
         /// <summary>
         /// The leftmost 80 px of the gauge art (scaled) sits under the label, so bar widths
         /// subtract this nudge to fill only the visible part.
         /// </summary>
-        int LABEL_NUDGE_X = Game1.SCREEN_WIDTH * 80 / 1920;
-        int LABEL_NUDGE_Y = Game1.SCREEN_HEIGHT * 5 / 1080;
+        int LABEL_NUDGE_X = Game1.SCREEN_WIDTH * 80 / Game1.DEFAULT_WIDTH;
+        int LABEL_NUDGE_Y = Game1.SCREEN_HEIGHT * 5 / Game1.DEFAULT_HEIGHT;
 
         Texture2D background_;
         /// <summary>
@@ -146,7 +146,7 @@ namespace SpaceTaxi
             // Starts at full health so the first frame draws a full bar before update() runs.
             healthUsage_ = 1.0f;
 
-            fuel1Usage_ = player.Fuel / 200.0f;
+            fuel1Usage_ = player.Fuel / Taxi.FUEL_START_AMOUNT;
             playerOne_ = player;
             splitScreen_ = false;
         }
@@ -162,7 +162,7 @@ namespace SpaceTaxi
             fuel2Blue_ = Game1.ContentManager.Load<Texture2D>(@"Content\HUD\fuel2full");
             fuel2_= Game1.ContentManager.Load<Texture2D>(@"Content\HUD\fuel2empty");
             fuel2Usage_ = playerTwo.Fuel;
-            fuel1Usage_ = player.Fuel / 200.0f;
+            fuel1Usage_ = player.Fuel / Taxi.FUEL_START_AMOUNT;
             playerOne_ = player;
             playerTwo_ = playerTwo;
             splitScreen_ = true;
@@ -210,8 +210,8 @@ namespace SpaceTaxi
             // Turns raw values into 0..1 fractions for the bar widths: fuel 100 gives 0.5, health
             // 25 gives 0.5. Values above the divisor give a fraction over 1 and a bar longer than
             // its gauge.
-            fuel1Usage_ = playerOne_.Fuel / 200.0f;
-            healthUsage_ = playerOne_.Health / 50.0f;
+            fuel1Usage_ = playerOne_.Fuel / Taxi.FUEL_START_AMOUNT;
+            healthUsage_ = playerOne_.Health / Taxi.MAX_HEALTH;
 
             if (splitScreen_)
                 fuel2Usage_ = playerTwo_.Fuel; 
@@ -259,7 +259,7 @@ namespace SpaceTaxi
                     // Leaving the critical state restores a fully opaque bar and rearms the beep
                     // count.
                     criticalHealthCounter_ = 0;
-                    raisingAlpha_ = false; ;
+                    raisingAlpha_ = false;
                     healthBarColour_.A = 255;
                 }
             #endregion
@@ -384,7 +384,7 @@ namespace SpaceTaxi
 
 
             float TEXTURE_RATIO = 16.0f / 9.0f;
-            float ratio = (float)(Game1.SCREEN_WIDTH) / (float)(Game1.SCREEN_HEIGHT);
+            float ratio = (float)Game1.SCREEN_WIDTH / Game1.SCREEN_HEIGHT;
 
 
             // 265 is the horizontal margin for a 16:9 screen. Wider screens widen it in
