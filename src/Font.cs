@@ -236,8 +236,8 @@ namespace SpaceTaxi
                     // The sheet is loaded for every character. ContentManager returns its cached
                     // asset after the first load.
                     batch.Draw(Game1.ContentManager.Load<Texture2D>("content\\" + fi.Filename),
-                               new Rectangle((int)(startX * (Game1.SCREEN_WIDTH / 1920.0f)), (int)(y * (Game1.SCREEN_HEIGHT / 1080.0f)),
-                               (int)(fi.CharacterWidth * (Game1.SCREEN_WIDTH / 1920.0f)), (int)(fi.CharacterHeight * (Game1.SCREEN_HEIGHT / 1080.0f))),
+                               new Rectangle((int)(startX * Game1.SCREEN_X_RATIO), (int)(y * Game1.SCREEN_Y_RATIO),
+                               (int)(fi.CharacterWidth * Game1.SCREEN_X_RATIO), (int)(fi.CharacterHeight * Game1.SCREEN_Y_RATIO)),
                                new Rectangle(charIndex * fi.CharacterSpacing + fi.StartOffset, 0, fi.CharacterWidth, fi.CharacterHeight),
                                new Color(color));
                 }

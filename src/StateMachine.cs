@@ -55,8 +55,8 @@ namespace SpaceTaxi
     /// These scale the end card from 1920x1080 artwork to the current screen. For example, on
     /// 1280x720 the card is 989*0.667 ≈ 659 by 279*0.667 = 186.
     /// </summary>
-    private float END_CARD_ADJUSTED_WIDTH = END_CARD_WIDTH * (Game1.SCREEN_WIDTH / 1920f);
-    private float END_CARD_ADJUSTED_HEIGHT = END_CARD_HEIGHT * (Game1.SCREEN_HEIGHT / 1080f);
+    private float END_CARD_ADJUSTED_WIDTH = END_CARD_WIDTH * Game1.SCREEN_X_RATIO;
+    private float END_CARD_ADJUSTED_HEIGHT = END_CARD_HEIGHT * Game1.SCREEN_Y_RATIO;
 
     private const float SONG_BUFFER_LENGTH = 1000f;
 
