@@ -13,7 +13,7 @@ namespace SpaceTaxi
     {
         private const int STATIC_BUFFER_VERTEX_SIZE = 60000;
         
-        System.Collections.Generic.List<SpriteManager.SpriteData> staticBuffers_ = new System.Collections.Generic.List<SpriteManager.SpriteData>();
+        List<SpriteData> staticBuffers_ = new List<SpriteData>();
 
         /// <summary>
         /// One static batch per texture path. Each sprite takes 4 vertices and 6 indexes, so the
@@ -22,8 +22,8 @@ namespace SpaceTaxi
         /// </summary>
         private class SpriteData
         {
-            public Microsoft.Xna.Framework.Graphics.Texture2D texture_;
-            public Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture[] vertices_ = new Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture[60000];
+            public Texture2D texture_;
+            public VertexPositionNormalTexture[] vertices_ = new VertexPositionNormalTexture[STATIC_BUFFER_VERTEX_SIZE];
             public int[] indexes_ = new int[60000];
             public int spriteCount_ = 0;
             public string texturePath_ = "";
@@ -61,27 +61,27 @@ namespace SpaceTaxi
             }
         }
 
-        Microsoft.Xna.Framework.Graphics.Effect spriteShader_;
-        public Microsoft.Xna.Framework.Graphics.Effect SpriteShader
+        Effect spriteShader_;
+        public Effect SpriteShader
         {
             get { return spriteShader_; }
             set { spriteShader_ = value; }
         }
 
-        System.Collections.Generic.List<System.Collections.Generic.List<Sprite>> buffers_ = new System.Collections.Generic.List<System.Collections.Generic.List<Sprite>>();
-        System.Collections.Generic.List<Sprite> unPooledBuffer_ = new System.Collections.Generic.List<Sprite>();
-        Microsoft.Xna.Framework.Matrix world = Microsoft.Xna.Framework.Matrix.Identity;
-        Microsoft.Xna.Framework.Graphics.BasicEffect basicEffect;
-        Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture[] vertexBuffer_ = new Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture[60000];
+        List<List<Sprite>> buffers_ = new List<List<Sprite>>();
+        List<Sprite> unPooledBuffer_ = new List<Sprite>();
+        Matrix world = Matrix.Identity;
+        BasicEffect basicEffect;
+        VertexPositionNormalTexture[] vertexBuffer_ = new VertexPositionNormalTexture[60000];
         int[] indexBuffer_ = new int[60000];
-        System.Collections.Generic.List<Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture> tempVertices = new System.Collections.Generic.List<Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture>();
-        System.Collections.Generic.List<int> tempIndexes = new System.Collections.Generic.List<int>();
-        Microsoft.Xna.Framework.Graphics.VertexDeclaration quadVertexDecl_;
-        System.Collections.Generic.List<Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture> vertices = new System.Collections.Generic.List<Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture>();
-        System.Collections.Generic.List<int> indexes = new System.Collections.Generic.List<int>();
+        List<VertexPositionNormalTexture> tempVertices = new List<VertexPositionNormalTexture>();
+        List<int> tempIndexes = new List<int>();
+        VertexDeclaration quadVertexDecl_;
+        List<VertexPositionNormalTexture> vertices = new List<VertexPositionNormalTexture>();
+        List<int> indexes = new List<int>();
 
 
-        public SpriteManager(Microsoft.Xna.Framework.Graphics.Effect spriteShader)
+        public SpriteManager(Effect spriteShader)
         {
             spriteShader_ = spriteShader;
             quadVertexDecl_ = new VertexDeclaration(Game1.graphics.GraphicsDevice, VertexPositionNormalTexture.VertexElements);
@@ -186,7 +186,7 @@ namespace SpaceTaxi
                     return;
                 }
             }
-            System.Collections.Generic.List<Sprite> li = new System.Collections.Generic.List<Sprite>();
+            List<Sprite> li = new List<Sprite>();
             li.Add(spriteToAdd);
             buffers_.Add(li);
         }
