@@ -93,7 +93,7 @@ namespace SpaceTaxi
 				// Quad size is the texture size times scale/100: a 64x32 texture at scale 50 gives
 				// 32x16 units. The texture size is read here, so the texture must not be null when
 				// a setter runs.
-				quad_ = new Quad(new Vector3(position_.X, position_.Y, position_.Z), world.Forward, world.Up, (float)spriteTexture_.Width * (scale_ / 100), (float)spriteTexture_.Height * (scale_ / 100));
+				quad_ = new Quad(position_, world.Forward, world.Up, spriteTexture_.Width * (scale_ / 100), spriteTexture_.Height * (scale_ / 100));
 				world = Matrix.Identity;
 			}
 		}
@@ -106,7 +106,7 @@ namespace SpaceTaxi
 			{
 				yaw_ = value;
 				world = Matrix.CreateFromYawPitchRoll(MathHelper.Pi, 0, yaw_);
-				quad_ = new Quad(new Vector3(position_.X, position_.Y, position_.Z), world.Forward, world.Up, (float)spriteTexture_.Width * (scale_ / 100), (float)spriteTexture_.Height * (scale_ / 100));
+				quad_ = new Quad(position_, world.Forward, world.Up, spriteTexture_.Width * (scale_ / 100), spriteTexture_.Height * (scale_ / 100));
 				world = Matrix.Identity;
 			}
 		}
@@ -118,7 +118,7 @@ namespace SpaceTaxi
 			{
 				scale_ = value;
 				world = Matrix.CreateFromYawPitchRoll(MathHelper.Pi, pitch_, roll_);
-				quad_ = new Quad(new Vector3(position_.X, position_.Y, position_.Z), world.Forward, world.Up, (float)spriteTexture_.Width * (scale_ / 100), (float)spriteTexture_.Height * (scale_ / 100));
+				quad_ = new Quad(position_, world.Forward, world.Up, spriteTexture_.Width * (scale_ / 100), spriteTexture_.Height * (scale_ / 100));
 				world = Matrix.Identity;
 			}
 		}
@@ -159,7 +159,7 @@ namespace SpaceTaxi
 			additiveBlending_ = false;
 
 			world = Matrix.CreateFromYawPitchRoll(MathHelper.Pi, pitch_, roll_);
-			quad_ = new Quad(new Vector3(position.X, position.Y, position.Z), world.Forward, world.Up, (float)texture.Width * (scale_ / 100), (float)texture.Height * (scale_ / 100));
+			quad_ = new Quad(position, world.Forward, world.Up, texture.Width * (scale_ / 100), texture.Height * (scale_ / 100));
 			
 			// Uses the static Game1.graphics device, so the device must exist before any sprite is
 			// constructed.

@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace SpaceTaxi.MenuSystem
 {
-    class Text : SpaceTaxi.MenuSystem.MenuItem
+    class Text : MenuItem
     {
         FontStyle text_;
 
