@@ -61,7 +61,8 @@ namespace SpaceTaxi
     private const float SONG_BUFFER_LENGTH = 1000f;
 
     /// <summary>
-    /// This counts drawHUD frames. At 60 frames per second it is just under two seconds.
+    /// This counts drawHUD frames. At one frame every Game1.FRAME_TIME (26 ms) it is about three
+    /// seconds.
     /// </summary>
     private const int WARNING_LENGTH = 115;
 
