@@ -79,7 +79,7 @@ namespace SpaceTaxi {
 
 			// A random start angle in 0 to 2 pi keeps reused particles from all facing the same
 			// way.
-			rotation = ParticleSystem.RandomBetween(0.0f, (float)(Math.PI * 2.0));
+			rotation = ParticleSystem.RandomBetween(0.0f, MathHelper.TwoPi);
 
             this.Alpha = alpha;
             this.graphic_.Position = new Vector3(position, 0);

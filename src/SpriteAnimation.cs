@@ -69,7 +69,7 @@ namespace SpaceTaxi
             for(int i = 1; i <= numFrames; i++)
             {
                 animation_.Add(new Sprite(content.Load<Texture2D>(path + i.ToString()), spritePlane_, position_, yaw, pitch, roll, scale, Game1.spriteEffect));
-                oppositeSideAnimation_.Add(new Sprite(content.Load<Texture2D>(path + i.ToString()), spritePlane_, position_, yaw, pitch + (float)Math.PI, roll, scale, Game1.spriteEffect));
+                oppositeSideAnimation_.Add(new Sprite(content.Load<Texture2D>(path + i.ToString()), spritePlane_, position_, yaw, pitch + MathHelper.Pi, roll, scale, Game1.spriteEffect));
                 
             }
         }

@@ -710,7 +710,7 @@ namespace SpaceTaxi
                     // The pod is launched from the taxi's position at 1.5 times the facing
                     // direction plus 75% of the taxi's velocity. Its yaw is turned by pi (half a
                     // turn).
-                    Game.Capsule = new Capsule(loader_, position_, facing2D * 1.5f + move_ * 0.75f, yaw_ - (float)Math.PI, customer_, gravity_);
+                    Game.Capsule = new Capsule(loader_, position_, facing2D * 1.5f + move_ * 0.75f, yaw_ - MathHelper.Pi, customer_, gravity_);
                     hasCustomer_ = false;
                     shootCustomerSoundInstance_.Volume = Game1.volume / 2;
                     shootCustomerSoundInstance_.Play();
